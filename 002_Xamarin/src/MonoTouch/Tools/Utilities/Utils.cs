@@ -364,7 +364,8 @@ namespace MonoTouch.Tools.Utilities
 		/// <returns><c>true</c> if this instance is paired the specified address; otherwise, <c>false</c>.</returns>
 		public static bool IsPaired (IPAddress address)
 		{
-			throw new NotImplementedException ();
+			var secret = GetSharedSecret (address);
+			return secret != null && secret.Length > 0;
 		}
 
 		/// <summary>

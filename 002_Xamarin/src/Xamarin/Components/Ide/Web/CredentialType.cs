@@ -1,0 +1,8 @@
+namespace Xamarin.Components.Ide.Web
+{
+	public enum CredentialType
+	{
+		ProxyAuthentication,
+		RequestAuthentication
+	}
+}
