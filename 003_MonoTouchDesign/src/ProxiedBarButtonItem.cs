@@ -60,13 +60,13 @@ namespace MonoTouch.Design
 
         protected override void AddChildCore(ModelObject child, int index)
         {
-            // The key makes the child the item's custom view; SetValue replaces any existing
+            // The key makes the child the item's custom view; ReplaceNodes replaces any existing
             // content, so an item holds at most one child.
             child.Element.SetAttributeValue("key", "customView");
             // Segmented controls hosted in a bar are forced to the bar style.
             if (child is ProxiedSegmentedControl)
                 child.Element.SetAttributeValue("segmentControlStyle", "bar");
-            Element.SetValue(child.Element);
+            Element.ReplaceNodes(child.Element);
         }
 
         public override bool CanAddChild(ModelObject child)

@@ -32,10 +32,10 @@ namespace MonoTouch.Design
 	}
 
 	public enum RequestVerb {
-		GET,
-		PUT,
-		POST,
-		DELETE
+		Get,
+		Put,
+		Post,
+		Delete
 	}
 
 	[System.Flags]
