@@ -1,0 +1,11 @@
+// Stands in for the iOS toolkit: the UILayoutConstraintAxis values the design server uses.
+using System;
+
+namespace MonoTouch.UIKit
+{
+	public enum UILayoutConstraintAxis
+	{
+		Horizontal,
+		Vertical,
+	}
+}

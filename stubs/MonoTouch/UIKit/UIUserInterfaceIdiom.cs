@@ -1,0 +1,11 @@
+// Stands in for the iOS toolkit: the UIUserInterfaceIdiom values the design server uses.
+using System;
+
+namespace MonoTouch.UIKit
+{
+	public enum UIUserInterfaceIdiom
+	{
+		Phone,
+		Pad,
+	}
+}
