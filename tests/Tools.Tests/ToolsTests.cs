@@ -7,7 +7,7 @@ using Mtb.Server;
 using Xamarin.Components.Ide.Web;
 using Xunit;
 
-namespace Xamarin.Tests
+namespace Tools.Tests
 {
 	public class ToolsTests
 	{

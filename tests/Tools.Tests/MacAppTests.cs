@@ -13,7 +13,7 @@ using Xunit;
 // The tests share static state (Config.IsMac, the pairing file, the application's windows) and fixed paths.
 [assembly: CollectionBehavior (DisableTestParallelization = true)]
 
-namespace Xamarin.Tests
+namespace Tools.Tests
 {
 	public class MacAppTests
 	{
