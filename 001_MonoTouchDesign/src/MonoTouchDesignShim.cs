@@ -4,7 +4,6 @@ using MonoTouch.ObjCRuntime;
 using MonoTouch.UIKit;
 using MonoTouch.Design.Types;
 using MonoTouch.Design.Layout;
-using MonoTouch.Design.LinkedResources;
 
 namespace MonoTouch.Design
 {

@@ -157,7 +157,7 @@ namespace MonoTouch.Design
       return UIDevice.CurrentDevice.CheckSystemVersion (since.Major, since.Minor);
     }
 
-    public static UIColor GetSystemColor (string name)
+    public static UIColor GetSystemColor (this string name)
     {
       var sel = Selector.GetHandle (name);
       // Returns null rather than sending an unknown selector, which would raise an Objective-C
@@ -196,7 +196,7 @@ namespace MonoTouch.Design
       }
     }
 
-    public static UITableViewCell UITableViewCellWithFrameReuseIdentifier (RectangleF frame, string reuseIdentifier)
+    public static UITableViewCell UITableViewCellWithFrameReuseIdentifier (this RectangleF frame, string reuseIdentifier)
     {
       // The cell is allocated and initialised natively so the given frame reaches the initialiser
       // directly.

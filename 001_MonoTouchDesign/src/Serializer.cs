@@ -12,9 +12,8 @@ namespace MonoTouch.Design {
 
             public static void Serialize (Storyboard storyboard, TextWriter writer)
             {
-                // The declaration is written with encoding UTF-8 and standalone="no"; the document
-                // itself has no root element here.
-                var xdoc = new XDocument (new XDeclaration("1.0", "UTF-8", "no"));
+                // The declaration is written with encoding UTF-8 and standalone="no".
+                var xdoc = new XDocument (new XDeclaration("1.0", "UTF-8", "no"), storyboard.Element);
                 var tw = new XcodeStyleXmlWriter (writer);
 		xdoc.Save (tw);
                 tw.Close ();
@@ -23,6 +22,7 @@ namespace MonoTouch.Design {
 	    public static void Serialize (object thing, TextWriter writer, Storyboard context = null)
 	    {
                 var tw = new XcodeStyleXmlWriter (writer);
+                ((ModelObject) thing).Element.WriteTo (tw);
                 tw.Close ();
 	    }
     }

@@ -469,8 +469,8 @@ namespace MonoTouch.Design
 			object firstLayoutGuide, secondLayoutGuide;
 			context.Cache.TryGetValue (constraint.FirstItem, out firstLayoutGuide);
 			context.Cache.TryGetValue (constraint.SecondItem, out secondLayoutGuide);
-			var nsConstraint = NSLayoutConstraint.Create ((INativeObject)firstLayoutGuide, constraint.FirstAttribute,
-				constraint.Relation, (INativeObject)secondLayoutGuide, constraint.SecondAttribute, constraint.Multiplier, constraint.Constant);
+			var nsConstraint = NSLayoutConstraint.Create ((INativeObject)firstLayoutGuide, (NSLayoutAttribute)constraint.FirstAttribute,
+				(NSLayoutRelation)constraint.Relation, (INativeObject)secondLayoutGuide, (NSLayoutAttribute)constraint.SecondAttribute, constraint.Multiplier, constraint.Constant);
 
 			((ProxiedUiKitObject)constraint).ProxiedObject = nsConstraint;
 			return nsConstraint;
@@ -1023,7 +1023,7 @@ namespace MonoTouch.Design
 								var elem = attr.ElementByKey ("value");
 								if (elem == null)
 									continue;
-								val = Parse (new ParseContext (context, elem));
+								val = ParseCore (new ParseContext (context, elem));
 							}
 						}
 						LoggingService.LogInfo ("Setting custom property `{0}' to `{1}'", keyPath, val);

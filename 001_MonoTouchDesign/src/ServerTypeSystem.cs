@@ -37,7 +37,8 @@ namespace MonoTouch.Design
 		
 		/// <summary>
 		/// Each reverse map is built by swapping key item 2 with the value, so two XML names
-		/// mapping to the same CLR name on one type would make Add throw here.
+		/// mapping to the same CLR property on one type would make Add throw here; for enums
+		/// the later XML name wins.
 		/// </summary>
 		static ServerTypeSystem ()
 		{
@@ -53,7 +54,7 @@ namespace MonoTouch.Design
 			EnumToXmlMap = new Dictionary<Tuple<Type,string>, string> ();
 			XmlToEnumMap = CreateXmlToEnumMap ();
 			foreach (var pair in XmlToEnumMap)
-				EnumToXmlMap.Add (Tuple.Create (pair.Key.Item1, pair.Value), pair.Key.Item2);
+				EnumToXmlMap [Tuple.Create (pair.Key.Item1, pair.Value)] = pair.Key.Item2;
 		}
 
 		static Dictionary<string, NSString> CreateUIFontStyleMap ()
@@ -114,9 +115,8 @@ namespace MonoTouch.Design
 			// UIStatusBarStyle
 			map.Add (Tuple.Create (typeof (UIStatusBarStyle), "blackTranslucent"), (ServerParser.AtLeastiOS7 ? UIStatusBarStyle.LightContent : UIStatusBarStyle.BlackTranslucent).ToString ());
 			map.Add (Tuple.Create (typeof (UIStatusBarStyle), "blackOpaque"), (ServerParser.AtLeastiOS7 ? UIStatusBarStyle.BlackTranslucent : UIStatusBarStyle.BlackOpaque).ToString ());
-			// On iOS 7 and later this gives the same value as "blackTranslucent", so two entries
-			// share (UIStatusBarStyle, "LightContent") and the reverse build in the static
-			// constructor throws on the duplicate key.
+			// On iOS 7 and later this gives the same value as "blackTranslucent"; the reverse map
+			// then gives "lightContent" for LightContent.
 			map.Add (Tuple.Create (typeof (UIStatusBarStyle), "lightContent"), "LightContent");
 
 			// UILineBreakMode
@@ -347,7 +347,7 @@ namespace MonoTouch.Design
 			}
 		}
 		
-		public static T XmlToEnum<T> (string value)
+		public static T XmlToEnum<T> (this string value)
 		{
 			return (T)XmlToEnum (typeof(T), value);
 		}

@@ -71,7 +71,7 @@ namespace MonoTouch.Design.Server
 		{
 			CommandRequest<string> request = untypedRequest as CommandRequest<string>;
 			if (request == null) {
-				LoggingService.LogError ("Invalid request: {0}", request);
+				LoggingService.LogError ("Invalid request: {0}", untypedRequest);
 				throw new HttpException (400, "Bad request");
 			}
 
@@ -98,7 +98,7 @@ namespace MonoTouch.Design.Server
 		{
 			var request = untypedRequest as CommandRequest<ImageResource[]>;
 			if (request == null) {
-				LoggingService.LogError ("Invalid request: {0}", request);
+				LoggingService.LogError ("Invalid request: {0}", untypedRequest);
 				throw new HttpException (400, "Bad request");
 			}
 			controller.PostImageResource (request.Payload);
@@ -109,7 +109,7 @@ namespace MonoTouch.Design.Server
 		{
 			var request = untypedRequest as CommandRequest<AssemblyResource[]>;
 			if (request == null) {
-				LoggingService.LogError ("Invalid request: {0}", request);
+				LoggingService.LogError ("Invalid request: {0}", untypedRequest);
 				throw new HttpException (400, "Bad request");
 			}
 			controller.LoadAssemblies (request.Payload);
@@ -121,7 +121,7 @@ namespace MonoTouch.Design.Server
 		{
 			var request = untypedRequest as CommandRequest<string>;
 			if (request == null) {
-				LoggingService.LogError ("Invalid request: {0}", request);
+				LoggingService.LogError ("Invalid request: {0}", untypedRequest);
 				throw new HttpException (400, "Bad request");
 			}
 			string xml = request.Payload;

@@ -109,9 +109,9 @@ namespace MonoTouch.Design.Server {
                 session.FontLibrary = GetFontLibrary ();
                 session.LocaleRegistry = GetLocaleRegistry ();
                 session.DefaultPredefinedColors = GetDefaultPredefinedColors ();
-                // Assemblies with no file location, such as ones loaded from bytes, give an empty
-                // name and are left out.
-                session.LoadedAssemblies = AppDomain.CurrentDomain.GetAssemblies ().Select (a => Path.GetFileName(a.Location)).Where (a => !string.IsNullOrEmpty (a)).ToArray ();
+                // Dynamic assemblies, and those with no file location such as ones loaded from
+                // bytes, are left out.
+                session.LoadedAssemblies = AppDomain.CurrentDomain.GetAssemblies ().Where (a => !a.IsDynamic).Select (a => Path.GetFileName(a.Location)).Where (a => !string.IsNullOrEmpty (a)).ToArray ();
                 this.Session = session;
                 
                 ImageResources = new ImageResourceManager ();
@@ -236,11 +236,12 @@ namespace MonoTouch.Design.Server {
 			NativeExtensions.SafeInvokeOnMainThread (delegate {
 				foreach (var img in entries) {
 					var data = NSData.FromArray (img.Content);
-					// If the bytes cannot be decoded, LoadFromData returns null, and that null is
-					// passed to SetImage.
+					// If the bytes cannot be decoded, LoadFromData returns null and the entry is
+					// skipped.
 					var uiimg = UIImage.LoadFromData (data);
 					
-					ImageResources.SetImage (img.ResourceName, uiimg);
+					if (uiimg != null)
+						ImageResources.SetImage (img.ResourceName, uiimg);
 				}
 			});
 		}

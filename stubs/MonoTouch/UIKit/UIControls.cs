@@ -465,6 +465,7 @@ namespace MonoTouch.UIKit
 		public UIDatePickerMode Mode { get; set; }
 		public NSDate Date { get; set; }
 		public NSLocale Locale { get; set; }
+		public NSTimeZone TimeZone { get; set; }
 
 		public override SizeF IntrinsicContentSize {
 			get { return new SizeF (320, 216); }

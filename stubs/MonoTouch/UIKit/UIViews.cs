@@ -29,6 +29,13 @@ namespace MonoTouch.UIKit
 
 		public string Text { get; set; }
 
+		NSAttributedString attributedText;
+		// Setting the attributed text sets the text, which is drawn plainly.
+		public NSAttributedString AttributedText {
+			get { return attributedText; }
+			set { attributedText = value; Text = value == null ? null : value.ToString (); }
+		}
+
 		public UIFont Font {
 			get { return font ?? (font = UIFont.SystemFontOfSize (UIFont.LabelFontSize)); }
 			set { font = value; }
