@@ -125,9 +125,9 @@ namespace MonoTouch.Design
 			result.Orientation = inherited.Orientation;
 			var navigation = source as ProxiedNavigationController;
 			if (navigation != null) {
-				if (!navigation.NavigationBarHidden)
+				if (navigation.NavigationBar != null && !navigation.NavigationBarHidden)
 					result.TopBar = new SimulatedNavigationBarMetrics ();
-				if (!navigation.ToolbarHidden)
+				if (navigation.Toolbar != null && !navigation.ToolbarHidden)
 					result.BottomBar = new SimulatedToolbarMetrics ();
 			} else if (source is ProxiedTabBarController && segue.RichKind == "tab") {
 				result.BottomBar = new SimulatedTabBarMetrics ();

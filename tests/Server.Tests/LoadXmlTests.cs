@@ -116,6 +116,7 @@ namespace Server.Tests
 
 		const string NavigationScene = @"<scene sceneID='s2'><objects><navigationController id='nav' sceneMemberID='viewController' {0}>
 	<navigationBar key='navigationBar' id='nbr'>[0 0 320 44]</navigationBar>
+	<toolbar key='toolbar' id='tlb'>[0 436 320 44]</toolbar>
 	<connections><segue destination='vc' kind='relationship' relationship='rootViewController' id='g1'/></connections>
 </navigationController></objects></scene>";
 
