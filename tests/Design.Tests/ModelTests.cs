@@ -45,6 +45,11 @@ namespace Design.Tests
 											</tableViewCell>
 										</cells>
 									</tableViewSection>
+									<tableViewSection id='ts2-00-001'>
+										<cells>
+											<tableViewCell id='tc2-00-001'/>
+										</cells>
+									</tableViewSection>
 								</sections>
 							</tableView>
 							<toolbar id='tb1-00-001'>
@@ -138,7 +143,7 @@ namespace Design.Tests
 			Assert.Same (vc, vc.LayoutGuides.Single ().Parent);
 			Assert.Equal ("lb1-00-001", vc.Outlets.Single ().Destination);
 
-			var section = (ProxiedTableViewSection)vc.View.Subviews [1].Subviews.Single ();
+			var section = (ProxiedTableViewSection)vc.View.Subviews [1].Subviews [0];
 			Assert.Equal ("First", section.HeaderTitle);
 			var cell = (ProxiedTableViewCell)section.Subviews.Single ();
 			Assert.Equal (50, cell.RowHeight);
@@ -195,8 +200,8 @@ namespace Design.Tests
 
 			var cell = Load ("<tableViewCell id='tc9-00-001'/>");
 			table.AddChild (cell);
-			Assert.Same (table.Subviews.Single (), cell.Parent);
-			Assert.Equal (2, table.Subviews [0].Subviews.Length);
+			Assert.Same (table.Subviews [1], cell.Parent);
+			Assert.Equal (2, table.Subviews [1].Subviews.Length);
 			var empty = (ProxiedTableView)Load ("<tableView dataMode='static' id='tv9-00-001'/>");
 			empty.Match (empty.Element, (IIdProvider)view.Storyboard);
 			empty.AddChild (Load ("<tableViewCell id='tc9-00-002'/>"));
@@ -228,7 +233,8 @@ namespace Design.Tests
 			collection.AddChild (cell);
 			collection.AddChild (Load ("<collectionReusableView key='sectionHeaderView' id='cr8-00-001'/>"));
 			collection.AddChild (Load ("<collectionViewFlowLayout key='collectionViewLayout' id='cl8-00-001'/>"));
-			Assert.Equal (new[] { "collectionViewFlowLayout", "cells", "collectionReusableView" }, collection.Element.Elements ().Select (e => e.Name.LocalName));
+			collection.AddChild (Load ("<collectionReusableView key='sectionFooterView' id='cr8-00-002'/>"));
+			Assert.Equal (new[] { "collectionViewLayout", null, "sectionFooterView", "sectionHeaderView" }, collection.Element.Elements ().Select (e => (string)e.Attribute ("key")));
 			Assert.Same (cell, collection.Subviews.Single ());
 		}
 

@@ -110,6 +110,13 @@ namespace Tools.Tests
 				LaunchdHelper.KillAndDeactiveMtbServer ();
 				Assert.DoesNotContain (Plist, LoadedJobs ());
 				Assert.True (server.WaitForExit (5000));
+
+				// Unloaded with -w, the job is disabled: a plain load is refused, load -F still loads it.
+				var plain = Process.Start (LaunchdHelper.LaunchctlPath, "load \"" + Plist + "\"");
+				plain.WaitForExit ();
+				Assert.NotEqual (0, plain.ExitCode);
+				Assert.True (LaunchdHelper.EnableDisableBuildServer (true, out exitCode));
+				Assert.Contains (Plist, LoadedJobs ());
 			} finally {
 				File.Delete (Plist);
 				if (!server.HasExited)
