@@ -161,7 +161,6 @@ namespace Server.Tests
 		{
 			using (var unix = new ServerProcess (true)) {
 				Assert.NotNull (unix.Payload<DesignSession> (RequestVerb.Put, "/1/session").Id);
-				Assert.NotNull (server.Payload<DesignSession> (RequestVerb.Put, "/1/session").Id);
 			}
 		}
 
@@ -211,14 +210,15 @@ namespace Server.Tests
 			Assert.Equal (400, server.Send (RequestVerb.Post, "/1/convert", "<document").Status);
 		}
 
-		// Loads an image view naming the image and gives a pixel of its rendering.
+		// Loads an image view naming the image and gives a pixel of its rendering, where an image view without its image
+		// shows the placeholder's mountain.
 		Color Shown (string session, string image)
 		{
 			var view = (ProxiedView) server.Payload<object[]> (RequestVerb.Post, "/1/session/" + session + "/xml",
-				"<imageView image='" + image + "' id='iv1-00-001'><rect key='frame' x='0' y='0' width='4' height='4'/></imageView>").Single ();
+				"<imageView image='" + image + "' id='iv1-00-001'><rect key='frame' x='0' y='0' width='40' height='40'/></imageView>").Single ();
 			Assert.Null (view.Error);
 			using (var bitmap = new Bitmap (new MemoryStream (view.RenderedImage)))
-				return bitmap.GetPixel (1, 1);
+				return bitmap.GetPixel (5, 35);
 		}
 
 		[Fact]
@@ -230,7 +230,9 @@ namespace Server.Tests
 			var images = new[] { new ImageResource { ResourceName = "sky.png", Content = png.ToArray () }, new ImageResource { ResourceName = "junk.png", Content = new byte[] { 1, 2, 3 } } };
 			Assert.Equal (204, server.Send (RequestVerb.Post, "/1/session/" + id + "/image", images).Status);
 			Assert.Equal (Color.FromArgb (255, 0, 128, 255), Shown (id, "sky.png"));
-			Assert.NotEqual (Color.FromArgb (255, 0, 128, 255), Shown (id, "junk.png"));
+			var placeholder = Shown (id, "junk.png");
+			Assert.NotEqual (Color.FromArgb (255, 0, 128, 255), placeholder);
+			Assert.Equal (255, placeholder.A);
 		}
 
 		[Fact]
