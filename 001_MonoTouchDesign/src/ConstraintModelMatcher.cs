@@ -104,8 +104,9 @@ namespace MonoTouch.Design
 						if (c != '\n') {
 							line.Append (c);
 						} else {
-							if (line.ToString ().Contains ("NSLayoutConstraint:"))
-								lines.Add (line.ToString ());
+							var text = line.ToString ();
+							if (text.Contains ("NSLayoutConstraint:"))
+								lines.Add (text);
 							line.Clear ();
 						}
 					}
