@@ -117,8 +117,10 @@ namespace MonoTouch.Design
 			seen.Add (vc);
 			var result = new SimulatedMetricsContainer ();
 			Segue segue = null;
-			var source = scenes.Select (s => s.ViewController).Where (c => c != null && !seen.Contains (c))
-				.FirstOrDefault (c => (segue = c.Segues.FirstOrDefault (s => s.Destination == vc.Id)) != null);
+			// A segue under any element of a scene (a cell, a button, a bar button item) leaves from its controller.
+			var source = scenes.Where (s => s.ViewController != null && !seen.Contains (s.ViewController))
+				.FirstOrDefault (s => (segue = s.Element.Descendants ("segue").Select (e => new Segue (e))
+					.FirstOrDefault (g => g.Destination == vc.Id)) != null)?.ViewController;
 			var inherited = source == null ? DefaultMetrics ?? result : CalculateMetrics (source, seen);
 			result.StatusBar = inherited.StatusBar;
 			result.Destination = inherited.Destination;

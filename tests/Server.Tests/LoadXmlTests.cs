@@ -180,6 +180,34 @@ namespace Server.Tests
 		}
 
 		[Fact]
+		public void SeguesFromACellAButtonOrABarButtonItemLeaveFromTheirController ()
+		{
+			var storyboard = (Storyboard) Load (@"<document type='com.apple.InterfaceBuilder3.CocoaTouch.Storyboard.XIB' version='3.0' targetRuntime='iOS.CocoaTouch' useAutolayout='YES'><scenes>
+<scene sceneID='p1'><objects><navigationController id='N01' sceneMemberID='viewController'><navigationBar key='navigationBar' id='pnb'>[0 0 320 44]</navigationBar>
+	<connections><segue destination='T01' kind='relationship' relationship='rootViewController' id='pg1'/></connections></navigationController></objects></scene>
+<scene sceneID='p2'><objects><tableViewController id='T01' sceneMemberID='viewController'>
+	<tableView key='view' dataMode='prototypes' style='plain' rowHeight='44' id='ptv'>[0 0 320 568]<prototypes><tableViewCell reuseIdentifier='Item' id='pce'>[0 22 320 44]
+		<tableViewCellContentView key='contentView' id='pcc'>[0 0 320 43]</tableViewCellContentView>
+		<connections><segue destination='D01' kind='push' id='pg2'/></connections></tableViewCell></prototypes></tableView>
+	<navigationItem key='navigationItem' title='Fruit' prompt='Pick one' id='pn1'/></tableViewController></objects></scene>
+<scene sceneID='p3'><objects><viewController id='D01' sceneMemberID='viewController'><view key='view' id='pv1'>[0 0 320 568]#001<subviews>
+		<button buttonType='roundedRect' id='pbt'>[20 300 80 30]<state key='normal' title='More'/><connections><segue destination='D02' kind='push' id='pg3'/></connections></button></subviews></view>
+	<navigationItem key='navigationItem' title='Detail' id='pn2'><barButtonItem key='rightBarButtonItem' title='Buy' id='pbb'><connections><segue destination='D03' kind='push' id='pg4'/></connections></barButtonItem></navigationItem>
+</viewController></objects></scene>
+<scene sceneID='p4'><objects><viewController id='D02' sceneMemberID='viewController'><view key='view' id='pv2'>[0 0 320 568]#001</view><navigationItem key='navigationItem' title='More' id='pn3'/></viewController></objects></scene>
+<scene sceneID='p5'><objects><viewController id='D03' sceneMemberID='viewController'><view key='view' id='pv3'>[0 0 320 568]#001</view><navigationItem key='navigationItem' title='Paid' id='pn4'/></viewController></objects></scene>
+</scenes><simulatedMetricsContainer key='defaultSimulatedMetrics'><simulatedStatusBarMetrics key='statusBar'/><simulatedOrientationMetrics key='orientation'/>
+	<simulatedScreenMetrics key='destination' type='retina4'/></simulatedMetricsContainer></document>").Single ();
+			var controllers = storyboard.Scenes.Select (s => s.ViewController).ToArray ();
+			foreach (var pushed in controllers.Skip (2)) {
+				Assert.Equal (new RectangleF (0, 20, 320, 44), pushed.TopBarFrame);
+				Assert.Equal (pushed.TopBarFrame, pushed.NavigationItem.Frame);
+				AssertPixel (Color.Blue, pushed, 10, 40, false);
+				AssertPixel (Color.Blue, pushed, 10, 200);
+			}
+		}
+
+		[Fact]
 		public void XibObjectsOfEveryKindComeBackRendered ()
 		{
 			var xib = (Xib) Load (string.Format (Xib, @"<placeholder placeholderIdentifier='IBFilesOwner' id='-1'/>
