@@ -208,6 +208,26 @@ namespace Server.Tests
 		}
 
 		[Fact]
+		public void APadServerRendersAPadStoryboardAtThePadsSize ()
+		{
+			using (var pad = new ServerProcess (false, "iPad4,1")) {
+				var id = pad.Payload<DesignSession> (RequestVerb.Put, "/1/session").Id;
+				var storyboard = (Storyboard) pad.Payload<object[]> (RequestVerb.Post, "/1/session/" + id + "/xml", Expand (@"<document type='com.apple.InterfaceBuilder3.CocoaTouch.Storyboard.XIB' version='3.0' targetRuntime='iOS.CocoaTouch.iPad' useAutolayout='YES'><scenes>
+<scene sceneID='a1'><objects><viewController id='A01' sceneMemberID='viewController'><view key='view' id='av1'>[0 0 768 1024]#001</view></viewController></objects></scene>
+<scene sceneID='a2'><objects><viewController id='A02' sceneMemberID='viewController'><view key='view' id='av2'>[0 0 1024 768]#001</view>
+	<simulatedOrientationMetrics key='simulatedOrientationMetrics' orientation='landscapeRight'/></viewController></objects></scene>
+</scenes><simulatedMetricsContainer key='defaultSimulatedMetrics'><simulatedStatusBarMetrics key='statusBar'/><simulatedOrientationMetrics key='orientation'/>
+	<simulatedScreenMetrics key='destination'/></simulatedMetricsContainer></document>")).Single ();
+				var controllers = storyboard.Scenes.Select (s => s.ViewController).ToArray ();
+				Assert.Equal (new Size (768, 1024), SizeOf (controllers [0]));
+				Assert.Equal (new RectangleF (0, 0, 768, 20), controllers [0].StatusBarFrame);
+				AssertPixel (Color.Blue, controllers [0], 760, 1000);
+				Assert.Equal (new Size (1024, 768), SizeOf (controllers [1]));
+				Assert.Equal (new RectangleF (0, 0, 1024, 768), controllers [1].View.Frame);
+			}
+		}
+
+		[Fact]
 		public void XibObjectsOfEveryKindComeBackRendered ()
 		{
 			var xib = (Xib) Load (string.Format (Xib, @"<placeholder placeholderIdentifier='IBFilesOwner' id='-1'/>

@@ -65,7 +65,7 @@ namespace Server.Tests
 		{
 		}
 
-		internal ServerProcess (bool unix)
+		internal ServerProcess (bool unix, string model = null)
 		{
 			var info = new ProcessStartInfo ("mono", "--debug \"" + Path.Combine (Bin, "MonoTouch.Design.Server.exe") + "\"") {
 				UseShellExecute = false,
@@ -74,6 +74,8 @@ namespace Server.Tests
 			};
 			info.EnvironmentVariables ["XCODE_APP_ROOT"] = XcodeAppRoot;
 			info.EnvironmentVariables ["MONOTOUCH_ASSEMBLY_ROOT"] = Bin;
+			if (model != null)
+				info.EnvironmentVariables ["SIMULATOR_MODEL_IDENTIFIER"] = model;
 			if (unix) {
 				socket = Path.Combine (Path.GetTempPath (), "design-" + Guid.NewGuid ().ToString ("N"));
 				info.EnvironmentVariables ["UNIX_PORT"] = socket;

@@ -1,4 +1,5 @@
-// Stands in for the iOS toolkit: the device, whose system version comes from SIMULATOR_RUNTIME_VERSION (7.0 when unset).
+// Stands in for the iOS toolkit: the device, whose system version comes from SIMULATOR_RUNTIME_VERSION (7.0 when unset);
+// it is a pad when SIMULATOR_MODEL_IDENTIFIER names one (iPad4,1, say), else a phone.
 using System;
 using MonoTouch.Foundation;
 
@@ -25,7 +26,10 @@ namespace MonoTouch.UIKit
 		}
 
 		public UIUserInterfaceIdiom UserInterfaceIdiom {
-			get { return UIUserInterfaceIdiom.Phone; }
+			get {
+				var model = Environment.GetEnvironmentVariable ("SIMULATOR_MODEL_IDENTIFIER") ?? "";
+				return model.StartsWith ("iPad", StringComparison.Ordinal) ? UIUserInterfaceIdiom.Pad : UIUserInterfaceIdiom.Phone;
+			}
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stands in for the iOS toolkit: the main screen of a phone.
+// Stands in for the iOS toolkit: the main screen of the device, a phone's (320x568) or a pad's (768x1024).
 using System;
 using System.Drawing;
 using MonoTouch.Foundation;
@@ -14,7 +14,7 @@ namespace MonoTouch.UIKit
 		}
 
 		public RectangleF Bounds {
-			get { return new RectangleF (0, 0, 320, 568); }
+			get { return UIDevice.CurrentDevice.UserInterfaceIdiom == UIUserInterfaceIdiom.Pad ? new RectangleF (0, 0, 768, 1024) : new RectangleF (0, 0, 320, 568); }
 		}
 	}
 }
