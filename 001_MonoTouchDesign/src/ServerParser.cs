@@ -79,8 +79,8 @@ namespace MonoTouch.Design
 						if (controller is UISplitViewController)
 							name = "Detail";
 						if (controller is UITableViewController)
-							name = "Table ";
-						name += "View Controller";
+							name = "Table";
+						name += " View Controller";
 						view = new PlaceholderView (name, PlaceholderStyle.ViewController, null, null);
 					}
 				}
@@ -1270,12 +1270,12 @@ namespace MonoTouch.Design
 				}
 				tableView.ReloadData ();
 				((UIView)tableView).LayoutIfNeeded ();
-				// The index i counts all subviews, including those that are not sections.
-				for (int i = 0; i < ((ProxiedView)model).Subviews.Length; i++) {
+				// The index i counts all subviews, the section index only the sections.
+				for (int i = 0, sectionIndex = 0; i < ((ProxiedView)model).Subviews.Length; i++) {
 					var headerFooter = ((ProxiedView)model).Subviews [i] as ProxiedTableViewSection;
 					if (headerFooter != null) {
-						headerFooter.ProxiedHeaderView = tableView.GetHeaderView (i);
-						headerFooter.ProxiedFooterView = tableView.GetFooterView (i);
+						headerFooter.ProxiedHeaderView = tableView.GetHeaderView (sectionIndex);
+						headerFooter.ProxiedFooterView = tableView.GetFooterView (sectionIndex++);
 					}
 				}
 			} else {

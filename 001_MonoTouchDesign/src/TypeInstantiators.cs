@@ -315,8 +315,8 @@ namespace MonoTouch.Design
 		{
 			var ret = new UIPickerView ();
 			ret.Source = new DefaultPickerViewModel ();
-			// The indicator is shown only when the attribute is absent; its value is ignored.
-			ret.ShowSelectionIndicator = context.AsXElement.Attribute ("showsSelectionIndicator") == null;
+			// The indicator is shown only when the attribute says YES.
+			ret.ShowSelectionIndicator = TypeParser.ParseBool (context.AsXElement.Attribute ("showsSelectionIndicator"));
 			// This selects the third of the five sample rows, so entries appear both above and
 			// below the selection.
 			ret.Select (2, 0, false);
@@ -327,9 +327,9 @@ namespace MonoTouch.Design
 		{
 			var element = context.AsXElement;
 			var pageControl = new UIPageControl ();
-			pageControl.CurrentPage = element.AttributeOrDefault ("currentPage", 0);
 			// Without numberOfPages the control shows 3 pages, and the current page defaults to 0.
 			pageControl.Pages = element.AttributeOrDefault ("numberOfPages", 3);
+			pageControl.CurrentPage = element.AttributeOrDefault ("currentPage", 0);
 			return pageControl;
 		}
 		

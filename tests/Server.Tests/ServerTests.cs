@@ -131,6 +131,22 @@ namespace Server.Tests
 				return (CommandResponse) formatter.Deserialize (response.GetResponseStream ());
 		}
 
+		// Posts a body that holds no request and gives the status it is answered with.
+		public HttpStatusCode PostRaw (string body)
+		{
+			var web = (HttpWebRequest) WebRequest.Create ("http://localhost:" + port + "/1/session");
+			web.Method = "POST";
+			web.Timeout = 10000;
+			using (var writer = new StreamWriter (web.GetRequestStream ()))
+				writer.Write (body);
+			try {
+				using (var response = (HttpWebResponse) web.GetResponse ())
+					return response.StatusCode;
+			} catch (WebException e) when (e.Response != null) {
+				return ((HttpWebResponse) e.Response).StatusCode;
+			}
+		}
+
 		public T Payload<T> (RequestVerb verb, string path, object payload = null, IDictionary<string, string> parameters = null)
 		{
 			var response = Send (verb, path, payload, parameters);
@@ -201,6 +217,7 @@ namespace Server.Tests
 		[Fact]
 		public void UnknownPathsAndBadPayloadsAreRefused ()
 		{
+			Assert.Equal (HttpStatusCode.BadRequest, server.PostRaw ("hello"));
 			var id = server.Payload<DesignSession> (RequestVerb.Put, "/1/session").Id;
 			var missing = server.Send (RequestVerb.Post, "/1/nothing");
 			Assert.Equal (404, missing.Status);
@@ -263,7 +280,7 @@ namespace Server.Tests
 		public void ConvertersTurnValuesIntoTextAndBack ()
 		{
 			Trip<UIColor> ("#800080ff");
-			Trip<UIColor> ("#00000000", "#000000");
+			Trip<UIColor> ("#00000000");
 			Trip<UIColor> ("#00ff00", "#ff00ff00");
 			Trip<bool> ("YES");
 			Trip<bool> ("NO");

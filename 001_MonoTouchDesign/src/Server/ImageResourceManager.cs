@@ -75,7 +75,12 @@ namespace MonoTouch.Design.Server
 			if (null == img)
 				return original (id, sel, name);
 
-			// otherwise return the handle of our synthetic UIImage
+			// otherwise return the handle of our synthetic UIImage; initWithContentsOfFile: takes over
+			// its receiver and returns an owned object, so the receiver is released and the image retained
+			if (sel == Selector.GetHandle ("initWithContentsOfFile:")) {
+				Messaging.void_objc_msgSend (id, Selector.GetHandle ("release"));
+				Messaging.void_objc_msgSend (img.Handle, Selector.GetHandle ("retain"));
+			}
 			return img.Handle;
 		}
 		

@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
@@ -18,7 +19,7 @@ namespace MonoTouch.Design.Server
 {
 	public abstract class CommandListener
 	{
-		protected static readonly BinaryFormatter serializer = new BinaryFormatter ();
+		protected static readonly BinaryFormatter serializer = new BinaryFormatter { Binder = new RequestBinder () };
 		private Dictionary<string, SessionController> sessions;
 
 		public abstract void Listen ();
@@ -137,12 +138,40 @@ namespace MonoTouch.Design.Server
 			string formatTypeName;
 			FileFormat format;
 			Type formatType;
-			if (request.Parameters != null && request.Parameters.TryGetValue ("from", out formatTypeName) && (formatType = Type.GetType (formatTypeName, false)) != null) 
+			if (request.Parameters != null && request.Parameters.TryGetValue ("from", out formatTypeName) && (formatType = Type.GetType (formatTypeName, false)) != null && typeof (FileFormat).IsAssignableFrom (formatType))
 				format = (FileFormat) Activator.CreateInstance (formatType);
 			else
 				format = FileFormat.GetFormat (root);
 
 			return format.TryConvert (Path.Combine (SessionController.XcodeDeveloperRoot, "usr", "bin", "ibtool"), xml);
+		}
+
+		// Requests come from the network, so only the request types and the framework types they hold are read from
+		// them; any other type is refused before an object of it is made.
+		class RequestBinder : SerializationBinder
+		{
+			static readonly HashSet<Type> allowed = new HashSet<Type> {
+				typeof (CommandRequest), typeof (CommandRequest<>), typeof (RequestVerb), typeof (string),
+				typeof (ImageResource), typeof (AssemblyResource), typeof (Dictionary<,>), typeof (KeyValuePair<,>),
+				EqualityComparer<string>.Default.GetType (),
+			};
+
+			public override Type BindToType (string assemblyName, string typeName)
+			{
+				var type = Type.GetType (typeName + ", " + assemblyName, true);
+				if (!IsAllowed (type))
+					throw new SerializationException ("A request cannot hold a " + type);
+				return type;
+			}
+
+			static bool IsAllowed (Type type)
+			{
+				if (type.IsPrimitive || allowed.Contains (type))
+					return true;
+				if (type.IsArray)
+					return IsAllowed (type.GetElementType ());
+				return type.IsGenericType && allowed.Contains (type.GetGenericTypeDefinition ()) && type.GetGenericArguments ().All (IsAllowed);
+			}
 		}
 
 		class HttpException : Exception
@@ -310,10 +339,24 @@ namespace MonoTouch.Design.Server
 
 		void HandleRequest (IAsyncResult iar)
 		{
-			var context = listener.EndGetContext (iar);
+			HttpListenerContext context = null;
+			try {
+				context = listener.EndGetContext (iar);
+			} catch (Exception e) {
+				LoggingService.LogError ("Failed to retrieve request", e);
+			}
 			listener.BeginGetContext (HandleRequest, null);
+			if (context == null)
+				return;
 
-			base.HandleRequest (new HttpContext (context));
+			try {
+				base.HandleRequest (new HttpContext (context));
+			} catch (Exception e) {
+				// A body that holds no request is answered as a bad request.
+				LoggingService.LogError ("Failed to retrieve request", e);
+				context.Response.StatusCode = 400;
+				context.Response.Close ();
+			}
 		}
 
 		class HttpContext : IRequestContext

@@ -43,7 +43,7 @@ namespace MonoTouch.Design.Server
 				if (ibyte_a > 0 || forceAlpha)
 					return "#" + val.ToString("x8");
 				else
-					return "#" + val.ToString("x6");
+					return "#" + val.ToString("x8");
 			} else {
 				// Colors without RGBA components are written by their system color name.
 				return color.GetSystemColorName();

@@ -53,7 +53,7 @@ namespace MonoTouch.Design.Server
 
 		string FormatFontName(string name)
 		{
-			if (name.EndsWith("Regular"))
+			if (name.EndsWith(" Regular"))
 				return name.Substring(0, name.Length - " Regular".Length);
 			else if (name.EndsWith(" Italic"))
 				return name.Substring(0, name.Length - " Italic".Length) + "-Italic";

@@ -62,6 +62,11 @@ namespace MonoTouch.Foundation
 			return GetHashCode ();
 		}
 
+		[Export ("retain")]
+		void Retain ()
+		{
+		}
+
 		[Export ("release")]
 		void Release ()
 		{
