@@ -73,7 +73,17 @@ namespace MonoMac.AppKit
 	[Register ("NSTextField")]
 	public class NSTextField : NSView
 	{
-		public string StringValue { get; set; } = string.Empty;
+		string stringValue = string.Empty;
+
+		// Like the toolkit's, the setter refuses null.
+		public string StringValue {
+			get { return stringValue; }
+			set {
+				if (value == null)
+					throw new ArgumentNullException (nameof (value));
+				stringValue = value;
+			}
+		}
 
 		// Selects the whole text, which makes the field its window's first responder.
 		public void SelectText (NSObject sender)

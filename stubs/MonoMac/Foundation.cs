@@ -10,7 +10,7 @@ using MonoMac.AppKit;
 
 namespace MonoMac.Foundation
 {
-	[AttributeUsage (AttributeTargets.Class, AllowMultiple = true)]
+	[AttributeUsage (AttributeTargets.Class)]
 	public class RegisterAttribute : Attribute
 	{
 		public RegisterAttribute (string name)

@@ -61,6 +61,7 @@ namespace Tools.Tests
 				Assert.Equal (pin.StringValue, NSPasteboard.GeneralPasteboard.GetStringForType ("NSStringPboardType"));
 				buttons.Single (b => b.Title == "Dismiss").PerformClick (null);
 				Assert.Same (mainContent, controller.Window.ContentView);
+				Assert.Equal (string.Empty, new PairViewController ((string) null).View.Subviews.OfType<NSTextField> ().Single ().StringValue);
 			} finally {
 				Config.IsMac = false;
 				Utils.DeleteTemporaryPairingData ();

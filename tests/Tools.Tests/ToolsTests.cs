@@ -26,7 +26,7 @@ namespace Tools.Tests
 			Config.StoreSetting ("flag", "maybe");
 			Config.StoreSetting ("count", "0");
 			Assert.True (Config.GetBool ("flag", true));
-			Assert.Equal (7, Config.GetInt ("count", 7));
+			Assert.Equal (0, Config.GetInt ("count", 7));
 			Assert.Throws<ArgumentException> (() => Config.StoreSetting ("", "x"));
 			Assert.Throws<ArgumentException> (() => Config.RetrieveSetting (null));
 		}

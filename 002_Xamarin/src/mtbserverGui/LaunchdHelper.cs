@@ -152,6 +152,7 @@ namespace mtbserverGui
 					stderr_completed.Dispose ();
 				if (stdout_completed != null)
 					stdout_completed.Dispose ();
+				process.Dispose ();
 			}
 
 			return null;

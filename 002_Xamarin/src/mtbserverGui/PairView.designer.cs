@@ -8,7 +8,6 @@ using System.CodeDom.Compiler;
 
 namespace mtbserverGui
 {
-	[Register ("PairView")]
 	partial class PairView
 	{
 		

@@ -67,7 +67,7 @@ namespace mtbserverGui
 		{
 			base.AwakeFromNib ();
 			// The PIN value passed to the constructor is shown here, once the outlets exist.
-			PIN.StringValue = PinCode;
+			PIN.StringValue = PinCode ?? string.Empty;
 			PIN.SelectText (this);
 
 			// Assumes the view sits in a window whose controller is a MainWindowController;

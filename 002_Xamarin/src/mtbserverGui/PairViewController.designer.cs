@@ -8,7 +8,6 @@ using System.CodeDom.Compiler;
 
 namespace mtbserverGui
 {
-	[Register ("PairViewController")]
 	partial class PairViewController
 	{
 		[Outlet]

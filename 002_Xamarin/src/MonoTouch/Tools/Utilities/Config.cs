@@ -228,7 +228,7 @@ namespace MonoTouch.Tools.Utilities
 				return defaultValue;
 
 			int value;
-			if (!Int32.TryParse (text, out value) || value == 0)
+			if (!Int32.TryParse (text, out value))
 				return defaultValue;
 
 			return value;
