@@ -72,8 +72,8 @@ namespace MonoTouch.Design
 						section.AddChild(child);
 						base.AddChildCore(section, index);
 					} else {
-						// The table index is passed on as the index inside that section.
-						section.AddChild(child, index);
+						// The table index counts sections, so the cell is appended to that section.
+						section.AddChild(child);
 					}
 				}
 			} else {

@@ -308,7 +308,7 @@ namespace MonoTouch.Design
 			// sibling exists.
 			if (!CanMoveUp(element, child))
 				return;
-			var next = child.NextNode;
+			var next = child.ElementsAfterSelf().First();
 			child.Remove();
 			next.AddAfterSelf(child);
 		}
@@ -317,7 +317,7 @@ namespace MonoTouch.Design
 		{
 			if (!CanMoveDown(element, child))
 				return;
-			var prev = child.PreviousNode;
+			var prev = child.ElementsBeforeSelf().Last();
 			child.Remove();
 			prev.AddBeforeSelf(child);
 		}

@@ -202,6 +202,9 @@ namespace Design.Tests
 			table.AddChild (cell);
 			Assert.Same (table.Subviews [1], cell.Parent);
 			Assert.Equal (2, table.Subviews [1].Subviews.Length);
+			var atTop = Load ("<tableViewCell id='tc9-00-003'/>");
+			table.AddChild (atTop, 0);
+			Assert.Same (atTop, table.Subviews [1].Subviews.Last ());
 			var empty = (ProxiedTableView)Load ("<tableView dataMode='static' id='tv9-00-001'/>");
 			empty.Match (empty.Element, (IIdProvider)view.Storyboard);
 			empty.AddChild (Load ("<tableViewCell id='tc9-00-002'/>"));
