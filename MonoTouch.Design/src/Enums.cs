@@ -17,11 +17,6 @@ namespace MonoTouch.Design
 		ViewToViewConstraint = 0x800, ViewConstraint = 0x1000,
 		LeftSide = 0x2000, RightSide = 0x4000, TopSide = 0x8000, BottomSide = 0x10000 }
 
-	public interface IPlaceholder {
-		System.Type ActualType { get; }
-
-		object ActualObject { get; }
-	}
 	public enum LayoutRelation {
 		/// <summary>
 		/// The signs order the relations: -1 means at most, 1 means at least.

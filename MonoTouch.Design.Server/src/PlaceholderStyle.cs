@@ -7,12 +7,6 @@ using MonoTouch.Design.Layout;
 
 namespace MonoTouch.Design
 {
-	public delegate nint IMP1 (nint id, nint sel, nint arg1);
-	public delegate nint ReplacementMethod1 (IMP1 original, nint id, nint sel, nint arg1);
-
-	public delegate void IMP3 (nint id, nint sel, nint arg1, nint arg2, nint arg3);
-	public delegate void ReplacementMethod3 (IMP3 original, nint id, nint sel, nint arg1, nint arg2, nint arg3);
-
 	[Flags]
 	public enum PlaceholderStyle
 	{
