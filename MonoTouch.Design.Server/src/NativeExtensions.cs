@@ -82,8 +82,8 @@ namespace MonoTouch.Design
 
     public static IntPtr AllocInit (this Class klass)
     {
-      var init = Messaging.IntPtr_objc_msgSend (klass.Handle, Selectors.alloc.Handle);
-      return Messaging.IntPtr_objc_msgSend (init, Selectors.init.Handle);
+      var allocated = Messaging.IntPtr_objc_msgSend (klass.Handle, Selectors.alloc.Handle);
+      return Messaging.IntPtr_objc_msgSend (allocated, Selectors.init.Handle);
     }
 
     public static IntPtr ButtonWithType (this Class klass, UIButtonType type)
@@ -206,15 +206,15 @@ namespace MonoTouch.Design
     {
       // The cell is allocated and initialised natively so the given frame reaches the initialiser
       // directly.
-      var intPtr = Messaging.IntPtr_objc_msgSend_RectangleF_IntPtr (Messaging.IntPtr_objc_msgSend (uiTableViewCell.Handle,
+      var handle = Messaging.IntPtr_objc_msgSend_RectangleF_IntPtr (Messaging.IntPtr_objc_msgSend (uiTableViewCell.Handle,
                                                                                  Selectors.alloc.Handle),
                                                   Selectors.initWithFrameReuseIdentifier.Handle,
                                                   frame,
                                                   reuseIdentifier == null ? IntPtr.Zero : new NSString (reuseIdentifier).Handle);
-      var cell = new UITableViewCell (intPtr);
+      var cell = new UITableViewCell (handle);
       // The managed wrapper has taken its own reference, so the reference from alloc is released
       // here to keep the count balanced.
-      Messaging.void_objc_msgSend (intPtr, Selectors.release.Handle);
+      Messaging.void_objc_msgSend (handle, Selectors.release.Handle);
       return cell;
     }
 
@@ -320,17 +320,17 @@ namespace MonoTouch.Design
 
     public static UIView GetTitleView (this UINavigationItem item)
     {
-      return (UIView) Runtime.GetNSObject (Messaging.intptr_objc_msgSend (item.Handle, Selectors._titleView.Handle));
+      return (UIView) Runtime.GetNSObject (Messaging.IntPtr_objc_msgSend (item.Handle, Selectors._titleView.Handle));
     }
 
     public static UIView GetView (this UITabBarItem item)
     {
-      return (UIView) Runtime.GetNSObject (Messaging.intptr_objc_msgSend (item.Handle, Selectors.view.Handle));
+      return (UIView) Runtime.GetNSObject (Messaging.IntPtr_objc_msgSend (item.Handle, Selectors.view.Handle));
     }
 
     public static UIView GetView (this UIBarButtonItem item)
     {
-      return (UIView) Runtime.GetNSObject (Messaging.intptr_objc_msgSend (item.Handle, Selectors.view.Handle));
+      return (UIView) Runtime.GetNSObject (Messaging.IntPtr_objc_msgSend (item.Handle, Selectors.view.Handle));
     }
 
     public static IUILayoutSupport CreateLayoutGuide (this UIViewController vc, string type)
@@ -453,8 +453,8 @@ namespace MonoTouch.Design
       var klass = new Class (type);
       // The method found here may be inherited, in which case it equals the one found on the first
       // framework-declared ancestor and nothing is changed.
-      var ctorsMethod = class_getInstanceMethod (klass.Handle, sel.Handle);
-      if (ctorsMethod == IntPtr.Zero)
+      var overrideMethod = class_getInstanceMethod (klass.Handle, sel.Handle);
+      if (overrideMethod == IntPtr.Zero)
         throw new MissingMethodException (string.Format (
           "Class '{0}' doesn't have instance method '{1}'", klass.Name, sel.Name));
 
@@ -464,14 +464,14 @@ namespace MonoTouch.Design
         type = type.BaseType;
         klass = new Class (klass.SuperClass);
       } while (!type.IsDeclaredInMonoTouch ());
-      var highLevelMethod = class_getInstanceMethod (klass.Handle, sel.Handle);
+      var baseMethod = class_getInstanceMethod (klass.Handle, sel.Handle);
       // Returns without change when the ancestor has no such method or already shares the same
       // method entry, since copying an implementation onto itself has no effect.
-      if (highLevelMethod == IntPtr.Zero || highLevelMethod == ctorsMethod)
+      if (baseMethod == IntPtr.Zero || baseMethod == overrideMethod)
         return;
       // Overwrites the subclass implementation with the ancestor's, so calls on this class behave
       // as if the managed override were absent.
-      method_setImplementation (ctorsMethod, method_getImplementation (highLevelMethod));
+      method_setImplementation (overrideMethod, method_getImplementation (baseMethod));
     }
 
     public static bool SwizzleClassMethod (this Class klass, IntPtr sel, ReplacementMethod1 replacement)
@@ -528,7 +528,7 @@ namespace MonoTouch.Design
       IMP0 original = null;
       // The replacement receives the previous implementation so it can forward to it; it is
       // captured by reference, not by value.
-      var replacementNative = new IMP0 ((id, sel2) => replacement (original, id, sel2));
+      var replacementNative = new IMP0 ((id, sel) => replacement (original, id, sel));
       // The delegate is pinned with a Normal handle that is never freed, so the native runtime can
       // keep calling it after this method returns; collecting it would leave the class method
       // pointing at freed thunk memory.
@@ -540,14 +540,14 @@ namespace MonoTouch.Design
     static void SwizzleCore (IntPtr methodHandle, ReplacementMethod1 replacement)
     {
       IMP1 original = null;
-      var replacementNative = new IMP1 ((id, sel2, arg1) => replacement (original, id, sel2, arg1));
+      var replacementNative = new IMP1 ((id, sel, arg1) => replacement (original, id, sel, arg1));
       GCHandle.Alloc (replacementNative, GCHandleType.Normal);
       original = method_setImplementation (methodHandle, replacementNative);
     }
     static void SwizzleCore (IntPtr methodHandle, ReplacementMethod3 replacement)
     {
       IMP3 original = null;
-      var replacementNative = new IMP3 ((id, sel2, arg1, arg2, arg3) => replacement (original, id, sel2, arg1, arg2, arg3));
+      var replacementNative = new IMP3 ((id, sel, arg1, arg2, arg3) => replacement (original, id, sel, arg1, arg2, arg3));
       GCHandle.Alloc (replacementNative, GCHandleType.Normal);
       original = method_setImplementation (methodHandle, replacementNative);
     }

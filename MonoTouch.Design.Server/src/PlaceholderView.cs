@@ -122,9 +122,9 @@ namespace MonoTouch.Design
 			if (Style.HasFlag (PlaceholderStyle.CenterViewController)) {
 				var offset = CalculateYOffset (this);
 
-				// Get the window height and offset it by the distance from the top of this placeholder's superview.
-				var windowHeight = UIApplication.SharedApplication.KeyWindow.Frame.Height / 2 - offset;
-				labelRectangle = new RectangleF (labelRectangle.X, (int)(windowHeight - labelRectangle.Height / 2), labelRectangle.Width, labelRectangle.Height);
+				// Get the window's vertical centre and offset it by the distance from the top of this placeholder's superview.
+				var windowCenterY = UIApplication.SharedApplication.KeyWindow.Frame.Height / 2 - offset;
+				labelRectangle = new RectangleF (labelRectangle.X, (int)(windowCenterY - labelRectangle.Height / 2), labelRectangle.Width, labelRectangle.Height);
 			} else {
 				// With no centring flag y stays 0, so the label is centred on the top edge and its
 				// upper half falls outside the view.
@@ -157,13 +157,13 @@ namespace MonoTouch.Design
 		/// </summary>
 		private static float CalculateYOffset (UIView view)
 		{
-			var height = 0f;
+			var offset = 0f;
 			// Do-while, so the passed view's own Y is always counted.
 			do {
-				height += view.Frame.Y;
+				offset += view.Frame.Y;
 				view = view.Superview;
 			} while (view != null);
-			return height;
+			return offset;
 		}
 
 		private static void SetLabel (UILabel label, UIFont font, UIColor color)

@@ -57,9 +57,9 @@ namespace MonoTouch.Design
 			// before the parent's trial draw.
 			foreach (var subview in view.Subviews)
 				Preflight (subview);
-			// Cast to the base overload with awaken false because AwakenObject already ran on this
+			// The base overload runs with awaken false because AwakenObject already ran on this
 			// view above.
-			Preflight ((ProxiedUiKitObject) view, false);
+			Preflight (view, false);
 		}
 		
 		/// <summary>
@@ -200,7 +200,7 @@ namespace MonoTouch.Design
 			try {
 				// Copies the native PNG bytes into a managed array so the NSData can be disposed
 				// in the finally block.
-				var arr = new byte[(long)png.Length];
+				var arr = new byte[png.Length];
 				Marshal.Copy(png.Bytes, arr, 0, (int)png.Length);
 				visual.RenderedImage = arr;
 				
@@ -300,12 +300,12 @@ namespace MonoTouch.Design
 					} else {
 						// With a parent navigation item, a placeholder root controller carries its
 						// title and back button, so the pushed master shows a back button.
-						var info = new UIViewController { View = new PlaceholderView ("Root", PlaceholderStyle.Default, null, null) };
-						var item = info.NavigationItem;
-						var info_item = metrics.TopBar.ParentNavigationItem.ProxiedObject as UINavigationItem;
-						if (info_item.Title != null) item.Title = info_item.Title;
-						if (info_item.BackBarButtonItem != null) item.BackBarButtonItem = info_item.BackBarButtonItem;
-						nav = new UINavigationController (info);
+						var rootController = new UIViewController { View = new PlaceholderView ("Root", PlaceholderStyle.Default, null, null) };
+						var rootItem = rootController.NavigationItem;
+						var parentItem = metrics.TopBar.ParentNavigationItem.ProxiedObject as UINavigationItem;
+						if (parentItem.Title != null) rootItem.Title = parentItem.Title;
+						if (parentItem.BackBarButtonItem != null) rootItem.BackBarButtonItem = parentItem.BackBarButtonItem;
+						nav = new UINavigationController (rootController);
 						nav.PushViewController (master, false);
 					}
 				}
@@ -420,8 +420,8 @@ namespace MonoTouch.Design
 			var status = UIApplication.SharedApplication.StatusBarFrame;
 			var bottomBarFrame = model is ProxiedViewController ? ((ProxiedViewController)model).BottomBarFrame : RectangleF.Empty;
 			var topBarFrame = model is ProxiedViewController ? ((ProxiedViewController)model).TopBarFrame : RectangleF.Empty;
-			var vcParent = model.ProxiedObject as UIViewController;
-			var topBarIsTranslucent = metrics.TopBar != null && metrics.TopBar.IsTranslucent (ServerParser.AtLeastiOS7 && vcParent != null && vcParent.EdgesForExtendedLayout.HasFlag (UIRectEdge.Top));
+			var controller = model.ProxiedObject as UIViewController;
+			var topBarIsTranslucent = metrics.TopBar != null && metrics.TopBar.IsTranslucent (ServerParser.AtLeastiOS7 && controller != null && controller.EdgesForExtendedLayout.HasFlag (UIRectEdge.Top));
 			var bottomBarIsTranslucent = metrics.BottomBar != null && metrics.BottomBar.IsTranslucent;
 			
 			// Default is the phone (320x480) or pad (768x1024) screen; a bare view keeps its own

@@ -100,7 +100,7 @@ namespace MonoTouch.Design
 				ParameterInfo[] pinfos = method.GetParameters ();
 				if (pinfos.Length == 1 && pinfos [0].ParameterType == typeof (ParseContext)) {
 					var parameter = Expression.Parameter (typeof (ParseContext), "a");
-					var callExpression = (UnaryExpression)Expression.Convert(Expression.Call (null, method, parameter), typeof(object));
+					var callExpression = Expression.Convert(Expression.Call (null, method, parameter), typeof(object));
 					var methodToRun = Expression.Lambda <Func<ParseContext, object>> (callExpression,
 					                                                parameter).Compile ();
 					// Dictionary.Add throws if two public static methods return the same type, so
@@ -118,7 +118,7 @@ namespace MonoTouch.Design
 				ParameterInfo[] pinfos = method.GetParameters ();
 				if (pinfos.Length == 1 && pinfos [0].ParameterType == typeof (ParseContext)) {
 					var parameter = Expression.Parameter (typeof (ParseContext), "a");
-					var callExpression = (UnaryExpression)Expression.Convert(Expression.Call (null, method, parameter), typeof(object));
+					var callExpression = Expression.Convert(Expression.Call (null, method, parameter), typeof(object));
 					var methodToRun = Expression.Lambda <Func<ParseContext, object>> (callExpression,
 					                                                parameter).Compile ();
 					// The same rule applies here: the return type of each parser method must be
@@ -313,8 +313,8 @@ namespace MonoTouch.Design
 		void RenderTheViewCore (ProxiedView view, ParseContext context)
 		{
 			var window = (UIWindow)context.Window;
-			var uiview = ((ProxiedUiKitObject)view).ProxiedObject as UIView;
-			var originalLocation = ((VisualObject)view).Frame.Location;
+			var uiview = view.ProxiedObject as UIView;
+			var originalLocation = view.Frame.Location;
 			if (uiview != null)
 				originalLocation = uiview.Frame.Location;
 
@@ -327,7 +327,7 @@ namespace MonoTouch.Design
 			Renderer.Preflight (view);
 			// Metrics must be applied before the layout passes below, so that those passes see the
 			// simulated screen.
-			Renderer.ApplyMetrics (view.SimulatedMetrics, (UIWindow)context.Window, view, ((ProxiedUiKitObject)view).ProxiedObject);
+			Renderer.ApplyMetrics (view.SimulatedMetrics, window, view, view.ProxiedObject);
 			
 			if (uiview != null) {
 				try {
@@ -343,7 +343,7 @@ namespace MonoTouch.Design
 			// frames.
 			RefreshFrames (view, context);
 
-			RecursiveRender ((UIWindow)context.Window, view);
+			RecursiveRender (window, view);
 			RefreshFrames (view, context);
 
 			AttachConstraints (view, context);
@@ -358,8 +358,8 @@ namespace MonoTouch.Design
 				}
 			}
 			RefreshIntrinsicContentSize (view);
-			((VisualObject)view).Frame = new RectangleF (originalLocation, ((VisualObject)view).Frame.Size);
-			((VisualObject)view).ConstrainedFrame = new RectangleF (originalLocation, ((VisualObject)view).ConstrainedFrame.Size);
+			view.Frame = new RectangleF (originalLocation, view.Frame.Size);
+			view.ConstrainedFrame = new RectangleF (originalLocation, view.ConstrainedFrame.Size);
 		}
 
 		static void AttachOutlets (ProxiedUiKitObject model, ParseContext context)
@@ -402,14 +402,14 @@ namespace MonoTouch.Design
 		static void AttachConstraints (ProxiedViewController controller, ParseContext context, bool locked)
 		{
 			if (controller != null)
-				AttachConstraints (controller.View, context, locked: locked, parentController: (UIViewController)((ProxiedUiKitObject)controller).ProxiedObject);
+				AttachConstraints (controller.View, context, locked: locked, parentController: (UIViewController)controller.ProxiedObject);
 		}
 
 		static void AttachConstraints (ProxiedView view, ParseContext context, bool? locked = null, UIViewController parentController = null, NSLayoutConstraint[] parentConstraints = null)
 		{
 			if (view == null)
 				return;
-			var uiview = ((ProxiedUiKitObject)view).ProxiedObject as UIView;
+			var uiview = view.ProxiedObject as UIView;
 			if (uiview == null)
 				return;
 
@@ -417,9 +417,9 @@ namespace MonoTouch.Design
 			// guide objects. They are added below, and only when a parent controller is known.
 			var s = view.Constraints.Where (c => !IsLayoutGuideInvolvedIn (context, c) && (!locked.HasValue || locked.Value == c.IsLocked));
 			var selected = from c in s
-				let nsContraint = ((ProxiedUiKitObject)c).ProxiedObject as NSLayoutConstraint
-				where nsContraint != null
-				select new { Constraint = c, NsConstraint = nsContraint };
+				let nsConstraint = c.ProxiedObject as NSLayoutConstraint
+				where nsConstraint != null
+				select new { Constraint = c, NsConstraint = nsConstraint };
 			var constraints = selected.Select (a => a.NsConstraint);
 			
 			if (parentController != null) {
@@ -463,8 +463,8 @@ namespace MonoTouch.Design
 		{
 			// The constraint is built once and stored on the model, so later calls reuse the same
 			// native constraint.
-			if (((ProxiedUiKitObject)constraint).ProxiedObject != null)
-				return (NSLayoutConstraint)((ProxiedUiKitObject)constraint).ProxiedObject;
+			if (constraint.ProxiedObject != null)
+				return (NSLayoutConstraint)constraint.ProxiedObject;
 
 			object firstLayoutGuide, secondLayoutGuide;
 			context.Cache.TryGetValue (constraint.FirstItem, out firstLayoutGuide);
@@ -472,7 +472,7 @@ namespace MonoTouch.Design
 			var nsConstraint = NSLayoutConstraint.Create ((INativeObject)firstLayoutGuide, (NSLayoutAttribute)constraint.FirstAttribute,
 				(NSLayoutRelation)constraint.Relation, (INativeObject)secondLayoutGuide, (NSLayoutAttribute)constraint.SecondAttribute, constraint.Multiplier, constraint.Constant);
 
-			((ProxiedUiKitObject)constraint).ProxiedObject = nsConstraint;
+			constraint.ProxiedObject = nsConstraint;
 			return nsConstraint;
 		}
 
@@ -661,8 +661,8 @@ namespace MonoTouch.Design
 				UIView view = subviews [i];
 				if (view is ProxiedBarSpaceView)
 					view.Frame = new RectangleF (i != 0 ? subviews [i - 1].Frame.Right : 0, 0, view.Frame.Width, bar.Frame.Height);
-				((VisualObject)models [i]).Frame = subviews [i].Frame;
-				((ProxiedUiKitObject)models [i]).ProxiedObject = ((ProxiedUiKitObject)models [i]).ProxiedObject ?? view;
+				models [i].Frame = subviews [i].Frame;
+				models [i].ProxiedObject = models [i].ProxiedObject ?? view;
 			}
 		}
 
@@ -693,7 +693,7 @@ namespace MonoTouch.Design
 		{
 			var metrics = model.SimulatedMetrics;
 			var window = (UIWindow)context.Window;
-			var viewController = (UIViewController)((ProxiedUiKitObject)model).ProxiedObject;
+			var viewController = (UIViewController)model.ProxiedObject;
 
 			Renderer.Preflight (model);
 
@@ -707,7 +707,7 @@ namespace MonoTouch.Design
 				viewController.View = new PlaceholderView (viewController.GetType ().Name, PlaceholderStyle.ViewController);
 				if (model.View != null) {
 					foreach (var subview in model.View.Subviews) {
-						var uiSubview = (UIView) ((ProxiedUiKitObject)subview).ProxiedObject;
+						var uiSubview = (UIView) subview.ProxiedObject;
 						if (uiSubview != null) {
 							uiSubview.RemoveFromSuperview ();
 							viewController.View.AddSubview (uiSubview);
@@ -742,12 +742,12 @@ namespace MonoTouch.Design
 					foreach (var s in model.Segues.Where (s2 => s2.RichKind == "tab"))
 					{
 						var c = context.Storyboard.FindById (s.Destination) as ProxiedViewController;
-						if (c != null && ((ProxiedUiKitObject)c).ProxiedObject is UIViewController)
-							viewController.AddChildViewController ((UIViewController)((ProxiedUiKitObject)c).ProxiedObject);
+						if (c != null && c.ProxiedObject is UIViewController)
+							viewController.AddChildViewController ((UIViewController)c.ProxiedObject);
 					}
 			}
 
-			Renderer.ApplyMetrics (metrics, (UIWindow)context.Window, model, viewController);
+			Renderer.ApplyMetrics (metrics, window, model, viewController);
 			RefreshFrames (model, context, metrics);
 			if (model.View != null)
 				RecursiveRender (window, model.View);
@@ -773,15 +773,15 @@ namespace MonoTouch.Design
 			// The status bar frame is empty unless the metrics simulate a status bar.
 			model.StatusBarFrame = metrics.StatusBar == null ? RectangleF.Empty : UIApplication.SharedApplication.StatusBarFrame;
 
-			var controller = (UIViewController)((ProxiedUiKitObject)model).ProxiedObject;
+			var controller = (UIViewController)model.ProxiedObject;
 			// Guide lengths are read only once the view is loaded, because reading them earlier
 			// would force a load.
 			if (model.LayoutGuides != null && controller.IsViewLoaded) {
 				foreach (var g in model.LayoutGuides)
-					g.Length = ((IUILayoutSupport)((ProxiedUiKitObject)g).ProxiedObject).Length;
+					g.Length = ((IUILayoutSupport)g.ProxiedObject).Length;
 			}
 			if (model.View != null)
-				FixFrameRelativeToScene (model.View, (UIView)((ProxiedUiKitObject)model.View).ProxiedObject, context);
+				FixFrameRelativeToScene (model.View, (UIView)model.View.ProxiedObject, context);
 
 			if (model is ProxiedNavigationController) {
 				var m = (ProxiedNavigationController)model;
@@ -801,7 +801,7 @@ namespace MonoTouch.Design
 				if (model.ToolbarItems != null && model.ToolbarItems.Count > 0) {
 					// Toolbar items are set on the navigation controller's toolbar, and then
 					// frames are worked out from its trailing subviews.
-					n.Toolbar.SetItems ((from s in model.ToolbarItems select (UIBarButtonItem)((ProxiedUiKitObject)s).ProxiedObject).ToArray (), animated: false);
+					n.Toolbar.SetItems ((from s in model.ToolbarItems select (UIBarButtonItem)s.ProxiedObject).ToArray (), animated: false);
 					RefreshFramesForBarSubviews (n.Toolbar, model.ToolbarItems.ToArray ());
 					foreach (ProxiedBarItem subview in model.ToolbarItems)
 						FixFrameRelativeToScene (subview, n.Toolbar, context);
@@ -814,17 +814,17 @@ namespace MonoTouch.Design
 			UIView uiView = null;
 			if (view == null)
 				return;
-			if (((ProxiedUiKitObject)view).ProxiedObject is UITabBarItem) {
-				uiView = ((UITabBarItem)((ProxiedUiKitObject)view).ProxiedObject).GetView ();
-			} else if (((ProxiedUiKitObject)view).ProxiedObject is UINavigationItem && view.Parent is ProxiedNavigationBar) {
-				uiView = (UIView)((ProxiedUiKitObject)(ProxiedNavigationBar)view.Parent).ProxiedObject;
-			} else if (((ProxiedUiKitObject)view).ProxiedObject is UIBarButtonItem) {
-				uiView = ((UIBarButtonItem)((ProxiedUiKitObject)view).ProxiedObject).GetView ();
-			} else if (((ProxiedUiKitObject)view).ProxiedObject is UIView) {
-				uiView = (UIView)((ProxiedUiKitObject)view).ProxiedObject;
+			if (view.ProxiedObject is UITabBarItem) {
+				uiView = ((UITabBarItem)view.ProxiedObject).GetView ();
+			} else if (view.ProxiedObject is UINavigationItem && view.Parent is ProxiedNavigationBar) {
+				uiView = (UIView)((ProxiedNavigationBar)view.Parent).ProxiedObject;
+			} else if (view.ProxiedObject is UIBarButtonItem) {
+				uiView = ((UIBarButtonItem)view.ProxiedObject).GetView ();
+			} else if (view.ProxiedObject is UIView) {
+				uiView = (UIView)view.ProxiedObject;
 			}
 			if (uiView != null) {
-				((VisualObject)view).Frame = uiView.Frame;
+				view.Frame = uiView.Frame;
 				if (uiView.ViewForBaselineLayout != null) {
 					try {
 						uiView.ViewForBaselineLayout.LayoutIfNeeded ();
@@ -835,12 +835,12 @@ namespace MonoTouch.Design
 				}
 			}
 			if (contentOffset != 0) {
-				RectangleF frame = ((VisualObject)view).Frame;
+				RectangleF frame = view.Frame;
 				frame.Offset (0, contentOffset);
-				((VisualObject)view).Frame = frame;
+				view.Frame = frame;
 			}
 			if (view is ProxiedTableView) {
-				var m = (UITableView)((ProxiedUiKitObject)view).ProxiedObject;
+				var m = (UITableView)view.ProxiedObject;
 				// A placeholder footer is stretched down to the table's bottom. Any other footer
 				// is pinned to the bottom at its own height.
 				if (m.TableFooterView is PlaceholderView) {
@@ -855,17 +855,17 @@ namespace MonoTouch.Design
 				}
 			}
 			if (view is ProxiedToolbar) {
-				RefreshFramesForBarSubviews ((UIToolbar)((ProxiedUiKitObject)view).ProxiedObject, view.Subviews);
+				RefreshFramesForBarSubviews ((UIToolbar)view.ProxiedObject, view.Subviews);
 			}
 			if (view is ProxiedSegmentedControl) {
-				var p = (UISegmentedControl)((ProxiedUiKitObject)view).ProxiedObject;
+				var p = (UISegmentedControl)view.ProxiedObject;
 				for (int i = 0; i < view.Subviews.Length; i++) {
 					// For each segment, the code walks up from its info view to the ancestor that
 					// sits directly under the control.
 					UIView v = GetParentUntil (p.GetInfoViewForSegment (i), j => j.Superview == p);
 					if (v != null) {
-						((ProxiedUiKitObject)view.Subviews [i]).ProxiedObject = v;
-						((VisualObject)view.Subviews [i]).Frame = v.Frame;
+						view.Subviews [i].ProxiedObject = v;
+						view.Subviews [i].Frame = v.Frame;
 					}
 				}
 			} else {
@@ -878,19 +878,19 @@ namespace MonoTouch.Design
 				foreach (var subview in view.Subviews) {
 					RefreshFrames (subview, context, offset);
 					if (subview is ProxiedNavigationItem && view is ProxiedNavigationBar)
-						((VisualObject)subview).Frame = new RectangleF (PointF.Empty, ((VisualObject)view).Frame.Size);
+						subview.Frame = new RectangleF (PointF.Empty, view.Frame.Size);
 					if (view is ProxiedBarItem)
-						((VisualObject)subview).Frame = new RectangleF (PointF.Empty, ((VisualObject)subview).Frame.Size);
+						subview.Frame = new RectangleF (PointF.Empty, subview.Frame.Size);
 				}
 				var tableView = view as ProxiedTableView;
 				if (tableView != null && !tableView.IsPrototype) {
 					var tv = (UITableView)uiView;
-					int section = 0;
-					foreach (ProxiedTableViewSection header in ((ProxiedView)tableView).Subviews.OfType<ProxiedTableViewSection>()) {
-						RectangleF sectionFrame = tv.RectForSection (section);
+					int sectionIndex = 0;
+					foreach (ProxiedTableViewSection section in tableView.Subviews.OfType<ProxiedTableViewSection>()) {
+						RectangleF sectionFrame = tv.RectForSection (sectionIndex);
 						int row = 0;
-						foreach (ProxiedTableViewCell cell in ((ProxiedView)header).Subviews.OfType<ProxiedTableViewCell>()) {
-							RectangleF realFrame = tv.RectForRowAtIndexPath (NSIndexPath.FromItemSection (row, section));
+						foreach (ProxiedTableViewCell cell in section.Subviews.OfType<ProxiedTableViewCell>()) {
+							RectangleF realFrame = tv.RectForRowAtIndexPath (NSIndexPath.FromItemSection (row, sectionIndex));
 							RectangleF frame = realFrame;
 							// Cell frames are made relative to their section. The delta lets the
 							// document frame be rebuilt from the real row position.
@@ -907,8 +907,8 @@ namespace MonoTouch.Design
 						// The section frame gets the scroll offset. The cells inside it were
 						// already made relative to the section, so they do not get it again.
 						sectionFrame.Y += offset;
-						header.Frame = sectionFrame;
-						section++;
+						section.Frame = sectionFrame;
+						sectionIndex++;
 					}
 				}
 			}
@@ -929,7 +929,7 @@ namespace MonoTouch.Design
 					offset += v.Frame.Y;
 				v = v.Superview;
 			} while (v != null);
-			((VisualObject)model).Frame = new RectangleF (new PointF (((VisualObject)model).Frame.X, offset), ((VisualObject)model).Frame.Size);
+			model.Frame = new RectangleF (new PointF (model.Frame.X, offset), model.Frame.Size);
 		}
 
 		static UIView GetParentUntil (UIView view, Predicate<UIView> predicate)
@@ -947,7 +947,7 @@ namespace MonoTouch.Design
 		{
 			if (view == null)
 				return;
-			var uiView = ((ProxiedUiKitObject)view).ProxiedObject as UIView;
+			var uiView = view.ProxiedObject as UIView;
 			if (uiView != null) {
 				view.IntrinsicSize = uiView.IntrinsicContentSize;
 				if (view.Subviews != null) {
@@ -959,7 +959,7 @@ namespace MonoTouch.Design
 
 		static void RecursiveRender (UIWindow window, ProxiedView view)
 		{
-			var val = ((ProxiedUiKitObject)view).ProxiedObject;
+			var val = view.ProxiedObject;
 			if (val is UIBarButtonItem) {
 				val = ((UIBarButtonItem)val).GetView ();
 			} else if (val is UINavigationItem) {
@@ -1060,7 +1060,7 @@ namespace MonoTouch.Design
 					if (elem != null)
 						str = elem.Value;
 				}
-				value.Append (new NSAttributedString (str ?? "", (NSDictionary)dict));
+				value.Append (new NSAttributedString (str ?? "", dict));
 			} else {
 				return false;
 			}
@@ -1142,11 +1142,11 @@ namespace MonoTouch.Design
 		protected override bool ParseElement (ProxiedNavigationItem model, ParseContext context)
 		{
 			if (base.ParseElement (model, context)) {
-				var uiItem = (UINavigationItem)((ProxiedUiKitObject)model).ProxiedObject;
+				var uiItem = (UINavigationItem)model.ProxiedObject;
 				if (context.ElementKey == "leftBarButtonItem") {
-					uiItem.LeftBarButtonItem = (UIBarButtonItem)((ProxiedUiKitObject)model.LeftBarButtonItem).ProxiedObject;
+					uiItem.LeftBarButtonItem = (UIBarButtonItem)model.LeftBarButtonItem.ProxiedObject;
 				} else if (context.ElementKey == "rightBarButtonItem") {
-					uiItem.RightBarButtonItem = (UIBarButtonItem)((ProxiedUiKitObject)model.RightBarButtonItem).ProxiedObject;
+					uiItem.RightBarButtonItem = (UIBarButtonItem)model.RightBarButtonItem.ProxiedObject;
 				}
 				return true;
 			}
@@ -1157,13 +1157,12 @@ namespace MonoTouch.Design
 		{
 			bool ret = base.ParseElement (model, context);
 			if (context.LocalName == "items") {
-				var uiBar = (UINavigationBar)((ProxiedUiKitObject)model).ProxiedObject;
+				var uiBar = (UINavigationBar)model.ProxiedObject;
 				// The bar items are set from the subviews that have already been parsed.
-				uiBar.SetItems (((ProxiedView)model).Subviews.Select (s => (UINavigationItem)((ProxiedUiKitObject)s).ProxiedObject).ToArray (), animated: false);
+				uiBar.SetItems (model.Subviews.Select (s => (UINavigationItem)s.ProxiedObject).ToArray (), animated: false);
 			} else if (context.ElementKey == "titleTextAttributes") {
-				var uiBar = (UINavigationBar)((ProxiedUiKitObject)model).ProxiedObject;
-				var ctx = context.CreateSubcontext ();
-				var attribs = ParseCore (ctx) as UITextAttributes;
+				var uiBar = (UINavigationBar)model.ProxiedObject;
+				var attribs = ParseCore (context.CreateSubcontext ()) as UITextAttributes;
 				if (attribs != null)
 					uiBar.SetTitleTextAttributes (attribs);
 			} else {
@@ -1176,15 +1175,15 @@ namespace MonoTouch.Design
 		{
 			bool ret = base.ParseElement (model, context);
 			if (context.LocalName == "items") {
-				var m = (UITabBar)((ProxiedUiKitObject)model).ProxiedObject;
-				m.SetItems (((ProxiedView)model).Subviews.Select (s => (UITabBarItem)((ProxiedUiKitObject)s).ProxiedObject).ToArray (), animated: false);
+				var m = (UITabBar)model.ProxiedObject;
+				m.SetItems (model.Subviews.Select (s => (UITabBarItem)s.ProxiedObject).ToArray (), animated: false);
 			}
 			return ret;
 		}
 		
 		protected override bool ParseElement (ProxiedNavigationController model, ParseContext context)
 		{
-			var controller = (UINavigationController)((ProxiedUiKitObject)model).ProxiedObject;
+			var controller = (UINavigationController)model.ProxiedObject;
 			if (context.ElementKey == "navigationBar") {
 				var ctx = context.CreateSubcontext ();
 				// The controller's own navigation bar is parsed into, so no new bar is created.
@@ -1208,7 +1207,7 @@ namespace MonoTouch.Design
 		
 		protected override bool ParseElement (ProxiedSearchBar model, ParseContext context)
 		{
-			var searchBar = (UISearchBar)((ProxiedUiKitObject)model).ProxiedObject;
+			var searchBar = (UISearchBar)model.ProxiedObject;
 			if (context.LocalName == "scopeButtonTitles") {
 				var list = new List<string> ();
 				foreach (var button in context.AsXElement.Elements ()) {
@@ -1223,7 +1222,7 @@ namespace MonoTouch.Design
 		
 		protected override bool ParseElement (ProxiedTextView model, ParseContext context)
 		{
-			var m = (UITextView)((ProxiedUiKitObject)model).ProxiedObject;
+			var m = (UITextView)model.ProxiedObject;
 			if (context.ElementKey == "fontDescription") {
 				m.Font = (UIFont)ParseCore (context.CreateSubcontext ());
 			} else {
@@ -1235,20 +1234,20 @@ namespace MonoTouch.Design
 		protected override bool ParseElement (ProxiedTableView model, ParseContext context)
 		{
 			bool ret = base.ParseElement (model, context);
-			var tableView = (UITableView)((ProxiedUiKitObject)model).ProxiedObject;
+			var tableView = (UITableView)model.ProxiedObject;
 			var source = (DesignTableViewSource)tableView.Source;
 			if (context.ElementKey == "tableHeaderView") {
-				tableView.TableHeaderView = (UIView)((ProxiedUiKitObject)model.TableHeaderView).ProxiedObject;
+				tableView.TableHeaderView = (UIView)model.TableHeaderView.ProxiedObject;
 			} else if (context.ElementKey == "tableFooterView") {
-				tableView.TableFooterView = (UIView)((ProxiedUiKitObject)model.TableFooterView).ProxiedObject;
+				tableView.TableFooterView = (UIView)model.TableFooterView.ProxiedObject;
 			} else if (context.LocalName == "dataMode") {
 				tableView.Source = new DesignTableViewSource ();
 			} else if (context.LocalName == "prototypes") {
 				// The prototypes section gets a blank header title and no footer.
 				source.SectionNames.Add (Tuple.Create ("     ", (string)null));
 				var list = new List<UITableViewCell> ();
-				foreach (var cell in ((ProxiedView)model).Subviews.OfType<ProxiedTableViewCell>()) {
-					var uiCell = (UITableViewCell)((ProxiedUiKitObject)cell).ProxiedObject;
+				foreach (var cell in model.Subviews.OfType<ProxiedTableViewCell>()) {
+					var uiCell = (UITableViewCell)cell.ProxiedObject;
 					list.Add (uiCell);
 					// A row height of -1 means none was set, so the default height is used.
 					if (cell.RowHeight != -1)
@@ -1257,11 +1256,11 @@ namespace MonoTouch.Design
 				source.Sections.Add (list);
 				tableView.ReloadData ();
 			} else if (context.LocalName == "sections") {
-				foreach (ProxiedTableViewSection section in ((ProxiedView)model).Subviews.OfType<ProxiedTableViewSection>()) {
+				foreach (ProxiedTableViewSection section in model.Subviews.OfType<ProxiedTableViewSection>()) {
 					source.SectionNames.Add (Tuple.Create (section.HeaderTitle, section.FooterTitle));
 					List<UITableViewCell> cells = new List<UITableViewCell> ();
-					foreach (ProxiedTableViewCell cell in ((ProxiedView)section).Subviews.Cast<ProxiedTableViewCell>()) {
-						var uiCell = (UITableViewCell)((ProxiedUiKitObject)cell).ProxiedObject;
+					foreach (ProxiedTableViewCell cell in section.Subviews.Cast<ProxiedTableViewCell>()) {
+						var uiCell = (UITableViewCell)cell.ProxiedObject;
 						cells.Add (uiCell);
 						if (cell.RowHeight != -1)
 							source.CustomRowHeight [uiCell] = cell.RowHeight;
@@ -1269,10 +1268,10 @@ namespace MonoTouch.Design
 					source.Sections.Add (cells);
 				}
 				tableView.ReloadData ();
-				((UIView)tableView).LayoutIfNeeded ();
+				tableView.LayoutIfNeeded ();
 				// The index i counts all subviews, the section index only the sections.
-				for (int i = 0, sectionIndex = 0; i < ((ProxiedView)model).Subviews.Length; i++) {
-					var headerFooter = ((ProxiedView)model).Subviews [i] as ProxiedTableViewSection;
+				for (int i = 0, sectionIndex = 0; i < model.Subviews.Length; i++) {
+					var headerFooter = model.Subviews [i] as ProxiedTableViewSection;
 					if (headerFooter != null) {
 						headerFooter.ProxiedHeaderView = tableView.GetHeaderView (sectionIndex);
 						headerFooter.ProxiedFooterView = tableView.GetFooterView (sectionIndex++);
@@ -1286,13 +1285,13 @@ namespace MonoTouch.Design
 		
 		protected override bool ParseElement (ProxiedTableViewCell model, ParseContext context)
 		{
-			var cell = (UITableViewCell)((ProxiedUiKitObject)model).ProxiedObject;
+			var cell = (UITableViewCell)model.ProxiedObject;
 			if (context.ElementKey == "contentView") {
 				var ctx = context.CreateSubcontext ();
 				// The existing content view is parsed into and becomes the cell model's only
 				// subview.
 				ParseCore (ctx, cell.ContentView);
-				((ProxiedView)model).Subviews = new[] { (ProxiedView)ctx.ModelObject };
+				model.Subviews = new[] { (ProxiedView)ctx.ModelObject };
 			} else {
 				bool ret = base.ParseElement (model, context);
 				if (context.LocalName == "hidesAccessoryWhenEditing") {
@@ -1316,7 +1315,7 @@ namespace MonoTouch.Design
 
 		protected override bool ParseElement (ProxiedTabBarController model, ParseContext context)
 		{
-			var controller = (UITabBarController)((ProxiedUiKitObject)model).ProxiedObject;
+			var controller = (UITabBarController)model.ProxiedObject;
 			if (context.LocalName == "tabBar") {
 				var ctx = context.CreateSubcontext ();
 				ParseCore (ctx, controller.TabBar);
@@ -1330,15 +1329,15 @@ namespace MonoTouch.Design
 		protected override bool ParseElement (ProxiedCollectionView model, ParseContext context)
 		{
 			bool ret = base.ParseElement (model, context);
-			var collectionView = (UICollectionView)((ProxiedUiKitObject)model).ProxiedObject;
+			var collectionView = (UICollectionView)model.ProxiedObject;
 			if (context.LocalName == "cells") {
-				collectionView.AddSubviews (((ProxiedView)model).Subviews.Select (s => AddWhiteBorder(((ProxiedUiKitObject)s).ProxiedObject)).ToArray ());
+				collectionView.AddSubviews (model.Subviews.Select (s => AddWhiteBorder(s.ProxiedObject)).ToArray ());
 			} else if (context.ElementKey == ProxiedCollectionView.HeaderViewKey) {
 				// Collection cells, headers and footers get a white border and are added straight
 				// onto the collection view.
-				collectionView.AddSubview (AddWhiteBorder (((ProxiedUiKitObject)model.HeaderView).ProxiedObject));
+				collectionView.AddSubview (AddWhiteBorder (model.HeaderView.ProxiedObject));
 			} else if (context.ElementKey == ProxiedCollectionView.FooterViewKey) {
-				collectionView.AddSubview (AddWhiteBorder (((ProxiedUiKitObject)model.FooterView).ProxiedObject));
+				collectionView.AddSubview (AddWhiteBorder (model.FooterView.ProxiedObject));
 			} else {
 				return ret;
 			}
@@ -1348,9 +1347,9 @@ namespace MonoTouch.Design
 		protected override bool ParseElement (ProxiedCollectionViewCell model, ParseContext context)
 		{
 			bool ret = base.ParseElement (model, context);
-			var cell = (UICollectionViewCell)((ProxiedUiKitObject)model).ProxiedObject;
+			var cell = (UICollectionViewCell)model.ProxiedObject;
 			if (context.ElementKey == "contentView") {
-				cell.ContentView.AddSubviews (((ProxiedView)model).Subviews.Select (s => (UIView)((ProxiedUiKitObject)s).ProxiedObject).ToArray ());
+				cell.ContentView.AddSubviews (model.Subviews.Select (s => (UIView)s.ProxiedObject).ToArray ());
 			} else {
 				return ret;
 			}
@@ -1361,8 +1360,8 @@ namespace MonoTouch.Design
 		{
 			bool ret = base.ParseElement (model, context);
 			if (context.LocalName == "items") {
-				var toolbar = (UIToolbar)((ProxiedUiKitObject)model).ProxiedObject;
-				toolbar.SetItems (((ProxiedView)model).Subviews.Select (s => (UIBarButtonItem)((ProxiedUiKitObject)s).ProxiedObject).ToArray (), animated: false);
+				var toolbar = (UIToolbar)model.ProxiedObject;
+				toolbar.SetItems (model.Subviews.Select (s => (UIBarButtonItem)s.ProxiedObject).ToArray (), animated: false);
 			} else {
 				return ret;
 			}
@@ -1371,7 +1370,7 @@ namespace MonoTouch.Design
 		
 		protected override bool ParseElement (ProxiedViewController model, ParseContext context)
 		{
-			var controller = (UIViewController)((ProxiedUiKitObject)model).ProxiedObject;
+			var controller = (UIViewController)model.ProxiedObject;
 			if (context.LocalName == "navigationItem") {
 				var ctx = context.CreateSubcontext ();
 				ParseCore (ctx, controller.NavigationItem);
@@ -1380,13 +1379,13 @@ namespace MonoTouch.Design
 			}
 			bool ret = base.ParseElement (model, context);
 			if (context.ElementKey == "tabBarItem") {
-				controller.TabBarItem = (UITabBarItem)((ProxiedUiKitObject)model.TabBarItem).ProxiedObject;
+				controller.TabBarItem = (UITabBarItem)model.TabBarItem.ProxiedObject;
 			} else if (context.LocalName == "toolbarItems") {
 				// this should be handled by the view controller itself
 			} else if (context.ElementKey == "view") {
 				// This replaces the null registration, so loadView returns the parsed view instead
 				// of a placeholder.
-				SwizzledViews [controller] = (UIView)((ProxiedUiKitObject)model.View).ProxiedObject;
+				SwizzledViews [controller] = (UIView)model.View.ProxiedObject;
 			} else if (context.ElementKey == "contentSizeForViewInPopover") {
 				// Only a size value is accepted. Anything else is logged and left unhandled.
 				if (context.LocalName == "value" && context.AsXElement.AttributeOrDefault ("type", null) == "size") {
@@ -1417,11 +1416,11 @@ namespace MonoTouch.Design
 		protected override bool ParseElement (ProxiedSegmentedControl model, ParseContext context)
 		{
 			bool ret = base.ParseElement (model, context);
-			var segmentedControl = (UISegmentedControl)((ProxiedUiKitObject)model).ProxiedObject;
+			var segmentedControl = (UISegmentedControl)model.ProxiedObject;
 			var rm = ((SessionController)context.Controller).ImageResources;
 			if (context.LocalName == "segments") {
-				for (int i = 0; i < ((ProxiedView)model).Subviews.Length; i++) {
-					var segment = (Segment)((ProxiedView)model).Subviews [i];
+				for (int i = 0; i < model.Subviews.Length; i++) {
+					var segment = (Segment)model.Subviews [i];
 					if (String.IsNullOrEmpty (segment.Image))
 						segmentedControl.InsertSegment (segment.Title, i, animated: false);
 					else {
@@ -1437,7 +1436,7 @@ namespace MonoTouch.Design
 				
 				// The selected index is read from the control's element, which is the parent of
 				// the segments element. Segments must be inserted before it is set.
-				var selectedSegment = ((XObject)context.XObject).Parent.AttributeOrDefault ("selectedSegmentIndex", null);
+				var selectedSegment = context.XObject.Parent.AttributeOrDefault ("selectedSegmentIndex", null);
 				if (selectedSegment != null)
 					segmentedControl.SelectedSegment = int.Parse (selectedSegment);
 			} else {
@@ -1449,7 +1448,7 @@ namespace MonoTouch.Design
 		protected override bool ParseElement (ProxiedButton model, ParseContext context)
 		{
 			bool ret = base.ParseElement (model, context);
-			var button = (UIButton)((ProxiedUiKitObject)model).ProxiedObject;
+			var button = (UIButton)model.ProxiedObject;
 			if (context.LocalName == "state") {
 				var state = ParseCore (context) as State;
 				// The state element's key selects the control state that the parsed state is
@@ -1467,12 +1466,12 @@ namespace MonoTouch.Design
 		protected override bool ParseElement (ProxiedView model, ParseContext context)
 		{
 			bool ret = base.ParseElement (model, context);
-			var ourUiView = ((ProxiedUiKitObject)model).ProxiedObject as UIView;
+			var ourUiView = model.ProxiedObject as UIView;
 			if (ourUiView == null)
 				return ret;
 
 			if (context.LocalName == "subviews") {
-				ourUiView.AddSubviews (model.Subviews.Select (s => (UIView)((ProxiedUiKitObject)s).ProxiedObject).ToArray ());
+				ourUiView.AddSubviews (model.Subviews.Select (s => (UIView)s.ProxiedObject).ToArray ());
 			} else if (context.LocalName == "translatesAutoresizingMaskIntoConstraints") {
 				// just don't save this value
 			} else if (context.ElementKey == "frame") {
@@ -1490,13 +1489,13 @@ namespace MonoTouch.Design
 						f.Y += inset.Value.Y;
 						f.Width += inset.Value.Width;
 						f.Height += inset.Value.Height;
-						((VisualObject)model).DocumentFrameDelta = new RectangleF (-inset.Value.X, -inset.Value.Y, -inset.Value.Width, -inset.Value.Height);
+						model.DocumentFrameDelta = new RectangleF (-inset.Value.X, -inset.Value.Y, -inset.Value.Width, -inset.Value.Height);
 					}
 				}
 				var bar = model as ProxiedBar;
 				// A bar owned by a controller keeps its native frame. Only the model frame is set.
 				if (bar != null && bar.IsOwnedByController)
-					((VisualObject)model).Frame = f;
+					model.Frame = f;
 				else
 					ourUiView.Frame = f;
 			} else if (context.ElementKey == "insetFor6xAndEarlier") {
@@ -1510,7 +1509,7 @@ namespace MonoTouch.Design
 		protected override bool ParseElement (ProxiedDatePicker model, ParseContext context)
 		{
 			bool ret = base.ParseElement (model, context);
-			var datePicker = (UIDatePicker)((ProxiedUiKitObject)model).ProxiedObject;
+			var datePicker = (UIDatePicker)model.ProxiedObject;
 			if (context.ElementKey == "date") {
 				// in iOS 7 Apple ignores the <date> element by default
 				if (AtLeastiOS7 && !model.DontUseCurrentDate)
@@ -1530,10 +1529,10 @@ namespace MonoTouch.Design
 		protected override bool ParseElement (ProxiedBarButtonItem model, ParseContext context)
 		{
 			bool ret = base.ParseElement (model, context);
-			var item = (UIBarButtonItem)((ProxiedUiKitObject)model).ProxiedObject;
+			var item = (UIBarButtonItem)model.ProxiedObject;
 			if (context.ElementKey == "customView") {
 				// This assumes the custom view is the first subview.
-				item.CustomView = (UIView)((ProxiedUiKitObject)((ProxiedView)model).Subviews[0]).ProxiedObject;
+				item.CustomView = (UIView)model.Subviews[0].ProxiedObject;
 			} else {
 				return ret;
 			}

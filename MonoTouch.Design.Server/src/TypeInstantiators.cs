@@ -203,7 +203,7 @@ namespace MonoTouch.Design
 			}
 			// The footer placeholder labels the table as prototype or static content. Any other or
 			// missing dataMode gets a title only.
-			XAttribute dataMode = (XAttribute)element.Attribute ("dataMode");
+			XAttribute dataMode = element.Attribute ("dataMode");
 			if (dataMode != null && dataMode.Value == "prototypes") {
 				result.TableFooterView = new PlaceholderView ("Table View", "Prototype Content", PlaceholderStyle.TableView);
 			} else if (dataMode != null && dataMode.Value == "static") {
@@ -252,9 +252,9 @@ namespace MonoTouch.Design
 		{
 			var element = context.AsXElement;
 			var ret = new UISlider ();
-			var valueAttr = (string)element.AttributeOrDefault ("value", null);
-			var minAttr = (string)element.AttributeOrDefault ("minValue", null);
-			var maxAttr = (string)element.AttributeOrDefault ("maxValue", null);
+			var valueAttr = element.AttributeOrDefault ("value", null);
+			var minAttr = element.AttributeOrDefault ("minValue", null);
+			var maxAttr = element.AttributeOrDefault ("maxValue", null);
 			// The maximum is set before the minimum and value, so a value is not clamped against
 			// the slider's default 0 to 1 range first. For example, min 10, max 50, value 30 keeps
 			// 30.
@@ -284,7 +284,7 @@ namespace MonoTouch.Design
 			var systemItemAttr = element.Attribute ("systemItem");
             if (systemItemAttr != null)
 			{
-				return new UITabBarItem (ServerTypeSystem.XmlToEnum<UITabBarSystemItem> (systemItemAttr.Value), 0); // XCode's designer seems to set the badge to 0, so let's mimic that
+				return new UITabBarItem (ServerTypeSystem.XmlToEnum<UITabBarSystemItem> (systemItemAttr.Value), 0); // Xcode's designer seems to set the tag to 0, so let's mimic that
 			}
             return new UITabBarItem ();
         }
@@ -396,7 +396,7 @@ namespace MonoTouch.Design
 		{
 			// A layout guide belongs to its view controller, so the controller is taken from the
 			// parent model's parent proxy.
-			var vc = (UIViewController)((ProxiedUiKitObject)(ProxiedViewController)context.ParentModel.Parent).ProxiedObject;
+			var vc = (UIViewController)((ProxiedViewController)context.ParentModel.Parent).ProxiedObject;
 			
 			return vc.CreateLayoutGuide (context.AsXElement.AttributeOrDefault ("type", null));
 		}
@@ -404,7 +404,7 @@ namespace MonoTouch.Design
 		public static MonoTouch.UIKit.NSLayoutConstraint CreateConstraint (ParseContext context)
 		{
 			var element = context.AsXElement;
-			// If firstItem is 'null', take the parent xml tag and use the 'id' attribute from there
+			// If firstItem is 'null', take the owning view's xml tag and use the 'id' attribute from there
 			var firstItem = element.AttributeOrDefault ("firstItem", null);
 			// An empty secondItem id finds no cache entry, which leaves secondObject null for
 			// single-item constraints such as a fixed width.

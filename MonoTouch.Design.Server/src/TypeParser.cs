@@ -15,9 +15,7 @@ namespace MonoTouch.Design
 	{
 		public static bool ParseBool (ParseContext ctx)
 		{
-			XAttribute attr = ctx.AsXAttribute;
-			
-			return ParseBool (attr);
+			return ParseBool (ctx.AsXAttribute);
 		}
 
 		public static bool ParseBool (XAttribute attr)
@@ -32,16 +30,14 @@ namespace MonoTouch.Design
 
 		public static UIImage ParseImage (ParseContext ctx)
 		{
-			XAttribute name = ctx.AsXAttribute;
-			
-			return ((SessionController)ctx.Controller).ImageResources.GetImage (name.Value);
+			return ((SessionController)ctx.Controller).ImageResources.GetImage (ctx.AsXAttribute.Value);
 		}
 
 		public static UIDataDetectorType ParseDataDetector (ParseContext ctx)
 		{
 			XElement e = ctx.AsXElement;
 			
-			UIDataDetectorType dataDetector = 0;
+			UIDataDetectorType dataDetector = UIDataDetectorType.None;
 			
 			if (ParseBool (e.Attribute ("phoneNumber")))
 			    dataDetector |= UIDataDetectorType.PhoneNumber;
@@ -60,11 +56,7 @@ namespace MonoTouch.Design
 
 		public static String ParseString (ParseContext ctx)
 		{
-			XObject obj = ctx.XObject;
-			
-			String str = obj.GetValue();
-			
-			return str;
+			return ctx.XObject.GetValue();
 		}
 
 		public static int ParseInt (ParseContext ctx)
@@ -89,9 +81,7 @@ namespace MonoTouch.Design
 
 		public static UIColor ParseColor (ParseContext ctx)
 		{
-			XElement xml = ctx.AsXElement;
-			
-			return ParseColor (xml);
+			return ParseColor (ctx.AsXElement);
 		}
 
 		static Dictionary<String, int> colorSpaces;
@@ -193,9 +183,7 @@ namespace MonoTouch.Design
 
 		public static UIFont ParseFont (ParseContext ctx)
 		{
-			XElement elem = ctx.AsXElement;
-			
-			return ParseFont (elem);
+			return ParseFont (ctx.AsXElement);
 		}
 		
 		public static UIFont ParseFont (XElement elem)
@@ -296,7 +284,7 @@ namespace MonoTouch.Design
 		{
 			XElement autoresizingMask = ctx.AsXElement;
 			
-			UIViewAutoresizing mask = 0;
+			UIViewAutoresizing mask = UIViewAutoresizing.None;
 
 			// The "key" attribute names the property rather than a flag, so it is skipped; each
 			// other attribute name maps to one enum bit, which is set only when its value is YES.
@@ -307,31 +295,29 @@ namespace MonoTouch.Design
 					mask |= bit;
 			}
 
-			var result = mask;
-			return result;
+			return mask;
 		}
 
 		public static UIRectEdge ParseRectEdge (ParseContext ctx)
 		{
-			XElement autoresizingMask = ctx.AsXElement;
+			XElement element = ctx.AsXElement;
 			
-			UIRectEdge mask = 0;
+			UIRectEdge mask = UIRectEdge.None;
 
 			// Same rule as the autoresizing mask: every attribute except "key" is one edge flag.
-			foreach (XAttribute attr in autoresizingMask.Attributes().Where (attr => attr.Name.LocalName != "key")) {
+			foreach (XAttribute attr in element.Attributes().Where (attr => attr.Name.LocalName != "key")) {
 				var bit = ServerTypeSystem.XmlToEnum<UIRectEdge> (attr.Name.LocalName);
 
 				if (ParseBool (attr))
 					mask |= bit;
 			}
 
-			var result = mask;
-			return result;		}
+			return mask;
+		}
 		
 		public static UIOffset ParseOffset (ParseContext ctx)
 		{
-			XElement e =ctx.AsXElement;
-			return ParseOffset (e);
+			return ParseOffset (ctx.AsXElement);
 		}
 
 		public static UIOffset ParseOffset (XElement e)
@@ -346,9 +332,7 @@ namespace MonoTouch.Design
 
 		public static UITextAttributes ParseTextAttributes (ParseContext ctx)
 		{
-			XElement e = ctx.AsXElement;
-			
-			return ParseTextAttributes (e);
+			return ParseTextAttributes (ctx.AsXElement);
 		}
 		
 		/// <summary>

@@ -72,12 +72,12 @@ namespace MonoTouch.Design.Server
 			if (type.IsDeclaredInMonoTouch ())
 				return null;
 			
-			var exportAttr = (RegisterAttribute)Attribute.GetCustomAttribute (type, typeof(RegisterAttribute), false);
-			if (exportAttr == null)
+			var registerAttr = (RegisterAttribute)Attribute.GetCustomAttribute (type, typeof(RegisterAttribute), false);
+			if (registerAttr == null)
 				return null;
 			// Without an explicit Register name, the managed full name is used as the Objective-C
 			// name.
-			var exportedTypeName = exportAttr.Name ?? type.FullName;
+			var exportedTypeName = registerAttr.Name ?? type.FullName;
 			
 			var catalogItem = GetCatalogItem (type, exportedTypeName);
 			if (catalogItem == null)
@@ -217,17 +217,17 @@ namespace MonoTouch.Design.Server
 			string format;
 			
 			if (propertyType.IsEnum) {
-				var enumType = System.Enum.GetUnderlyingType (propertyType);
+				var underlyingType = System.Enum.GetUnderlyingType (propertyType);
 				// An enum is only supported when its underlying type maps to a format. The option
 				// values are stored in that underlying type, not as the enum.
-				if (!typeToFormat.TryGetValue (enumType, out format))
+				if (!typeToFormat.TryGetValue (underlyingType, out format))
 					return false;
-				var enums = Enum.GetNames (propertyType);
+				var names = Enum.GetNames (propertyType);
 				var values = Enum.GetValues (propertyType);
 				info.Format = format;
-				info.Values = new Tuple<string, object>[enums.Length];
-				for (int i = 0; i < enums.Length; i++)
-					((Tuple<string, object>[]) info.Values) [i] = Tuple.Create (enums [i], Convert.ChangeType (values.GetValue (i), enumType));
+				info.Values = new Tuple<string, object>[names.Length];
+				for (int i = 0; i < names.Length; i++)
+					((Tuple<string, object>[]) info.Values) [i] = Tuple.Create (names [i], Convert.ChangeType (values.GetValue (i), underlyingType));
 				return true;
 			} else if (typeToFormat.TryGetValue (propertyType, out format)) {
 				info.Format = format;

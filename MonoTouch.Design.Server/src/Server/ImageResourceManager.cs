@@ -66,7 +66,7 @@ namespace MonoTouch.Design.Server
 		{
 			// The name argument arrives as a raw native handle and is turned back into a managed
 			// object only to read its string value.
-			var name_nsobj = (NSObject)Runtime.GetNSObject (name);
+			var name_nsobj = Runtime.GetNSObject (name);
 			// Uses whichever manager called SetCurrent most recently; if none has, current is null
 			// and this throws.
 			var img = current.GetImage (name_nsobj.ToString ());
@@ -188,23 +188,23 @@ namespace MonoTouch.Design.Server
 				PlaceholderView.DrawPlaceholderBackground (ctx, new RectangleF (PointF.Empty, size));
 
 				// Mountains layer
-				var clampedHeight = size;
+				var clampedSize = size;
 				// The drawing area is clamped to an aspect ratio of at most 2:1. For 300x100 the
 				// width becomes 200 and xOffset is 50, which centres it horizontally.
-				if (clampedHeight.Height > 2*clampedHeight.Width)
-					clampedHeight.Height = 2*clampedHeight.Width;
-				else if (clampedHeight.Width > 2*clampedHeight.Height)
-					clampedHeight.Width = 2*clampedHeight.Height;
+				if (clampedSize.Height > 2*clampedSize.Width)
+					clampedSize.Height = 2*clampedSize.Width;
+				else if (clampedSize.Width > 2*clampedSize.Height)
+					clampedSize.Width = 2*clampedSize.Height;
 
-				var xOffset = Math.Abs (size.Width - clampedHeight.Width) / 2;
+				var xOffset = Math.Abs (size.Width - clampedSize.Width) / 2;
 
 				var mountain = new CGPath ();
 				mountain.AddLines (new PointF[] {
-					new PointF (2 + xOffset, clampedHeight.Height - 2),
-					new PointF (clampedHeight.Width / 4 + xOffset, clampedHeight.Height / 4),
-					new PointF (2 * clampedHeight.Width / 4 + xOffset, 3 * clampedHeight.Height / 4),
-					new PointF (3 * clampedHeight.Width / 4 + xOffset, 2 * clampedHeight.Height / 4),
-					new PointF (clampedHeight.Width - 4 + xOffset, clampedHeight.Height - 2)
+					new PointF (2 + xOffset, clampedSize.Height - 2),
+					new PointF (clampedSize.Width / 4 + xOffset, clampedSize.Height / 4),
+					new PointF (2 * clampedSize.Width / 4 + xOffset, 3 * clampedSize.Height / 4),
+					new PointF (3 * clampedSize.Width / 4 + xOffset, 2 * clampedSize.Height / 4),
+					new PointF (clampedSize.Width - 4 + xOffset, clampedSize.Height - 2)
 				});
 				mountain.CloseSubpath ();
 
@@ -221,8 +221,8 @@ namespace MonoTouch.Design.Server
 				// Both extend flags fill the whole clipped mountain, including the parts past the
 				// gradient end points.
 				ctx.DrawLinearGradient (grad,
-				                        new PointF (0, clampedHeight.Height - 2),
-				                        new PointF (0, clampedHeight.Height / 4),
+				                        new PointF (0, clampedSize.Height - 2),
+				                        new PointF (0, clampedSize.Height / 4),
 				                        CGGradientDrawingOptions.DrawsAfterEndLocation | CGGradientDrawingOptions.DrawsBeforeStartLocation);
 				ctx.RestoreState ();
 
@@ -233,8 +233,8 @@ namespace MonoTouch.Design.Server
 
 				// The sun's diameter is 1/8 of the larger clamped side, placed at 6/8 of the
 				// width.
-				var edge = Math.Max (clampedHeight.Width / 8, clampedHeight.Height / 8);
-				ctx.AddEllipseInRect (new RectangleF (6 * clampedHeight.Width / 8 + xOffset, clampedHeight.Height / 8, edge, edge));
+				var edge = Math.Max (clampedSize.Width / 8, clampedSize.Height / 8);
+				ctx.AddEllipseInRect (new RectangleF (6 * clampedSize.Width / 8 + xOffset, clampedSize.Height / 8, edge, edge));
 				ctx.SetFillColor (SharedStyles.ImageViewPlaceholderSunColor.ToCGColor());
 				ctx.FillPath ();
 

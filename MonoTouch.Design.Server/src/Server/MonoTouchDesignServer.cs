@@ -272,10 +272,10 @@ namespace MonoTouch.Design.Server
 	{
 		UnixListener listener;
 
-		public UnixCommandListener (string port)
+		public UnixCommandListener (string socketPath)
 		{
-			LoggingService.LogInfo ("Listener setup on end point: {0}", port);
-			listener = new UnixListener (port);
+			LoggingService.LogInfo ("Listener setup on end point: {0}", socketPath);
+			listener = new UnixListener (socketPath);
 		}
 
 		public override void Listen ()
@@ -369,8 +369,7 @@ namespace MonoTouch.Design.Server
 			{
 				this.ctx = ctx;
 				lock (serializer) {
-					var stream = new BufferedStream (ctx.Request.InputStream);
-					Request = (CommandRequest) serializer.Deserialize (stream);
+					Request = (CommandRequest) serializer.Deserialize (new BufferedStream (ctx.Request.InputStream));
 				}
 			}
 

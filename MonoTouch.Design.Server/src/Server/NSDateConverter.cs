@@ -18,8 +18,7 @@ namespace MonoTouch.Design.Server
 		{
 			if (value == null)
 				return null;
-			var date = value.ToString().ToDesignerDouble();
-			return NSDate.FromTimeIntervalSinceReferenceDate(date);
+			return NSDate.FromTimeIntervalSinceReferenceDate(value.ToString().ToDesignerDouble());
 		}
 
 		public override object ConvertTo(ITypeDescriptorContext context, CultureInfo culture, object value, Type destinationType)

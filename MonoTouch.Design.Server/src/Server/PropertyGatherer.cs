@@ -60,10 +60,10 @@ namespace MonoTouch.Design.Server {
 		{
 			var properties = obj.GetType ().GetProperties ();
 			// The filter is set on first use and reused afterwards.
-			if (gatherdProprerties == null)
-				gatherdProprerties = ShouldGatherProperty;
+			if (shouldGatherFilter == null)
+				shouldGatherFilter = ShouldGatherProperty;
 			
-			var props_to_get = properties.Where (gatherdProprerties);
+			var props_to_get = properties.Where (shouldGatherFilter);
 			foreach (var prop in props_to_get) {
 				//
 				// Ignore things we can or are not sure how to extract, we stick to the most common values as well
@@ -78,7 +78,7 @@ namespace MonoTouch.Design.Server {
 			}
 		}
 
-		static Func<PropertyInfo, bool> gatherdProprerties;
+		static Func<PropertyInfo, bool> shouldGatherFilter;
 		static bool ShouldGatherProperty (PropertyInfo prop)
 		{
 			return prop.CanRead && prop.CanWrite && prop.IsSupported ();

@@ -263,9 +263,9 @@ namespace MonoTouch.Design.Server {
 			
                     // Image and bundle files are skipped. String.Empty excludes files that have no
                     // extension.
-                    var exceptions = new HashSet<string> (new string [] { ".pdf", ".nib", ".lproj", ".tiff", ".png", ".icns", String.Empty});
+                    var skippedExtensions = new HashSet<string> (new string [] { ".pdf", ".nib", ".lproj", ".tiff", ".png", ".icns", String.Empty});
                     // The enumeration is not recursive; a missing directory throws here.
-                    cachedDataPack = abspathDirs.SelectMany ((d) => Directory.EnumerateFiles (d).Where ((f) => !exceptions.Contains(Path.GetExtension (f)))).Select ((f) => {
+                    cachedDataPack = abspathDirs.SelectMany ((d) => Directory.EnumerateFiles (d).Where ((f) => !skippedExtensions.Contains(Path.GetExtension (f)))).Select ((f) => {
 					var entry = new DataPackEntry ();
 					entry.Filename = Path.GetFileName (f);
 					entry.Content = File.ReadAllBytes (f);

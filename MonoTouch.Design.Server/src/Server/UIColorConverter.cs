@@ -74,13 +74,11 @@ namespace MonoTouch.Design.Server
 			if (scolor.Length == 6)
 				color |= 0xff000000;
 			
-			c = UIColor.FromRGBA (
-				  (float) ((color >> 16) & 0xff) / 255.0f,
-				  (float) ((color >> 8) & 0xff) / 255.0f,
-				  (float) ((color >> 0) & 0xff) / 255.0f,
-				  (float) ((color >> 24) & 0xff) / 255.0f);
-			
-			return c;
+			return UIColor.FromRGBA (
+				  ((color >> 16) & 0xff) / 255.0f,
+				  ((color >> 8) & 0xff) / 255.0f,
+				  ((color >> 0) & 0xff) / 255.0f,
+				  ((color >> 24) & 0xff) / 255.0f);
 		}
 	}
 }

@@ -43,12 +43,12 @@ namespace MonoTouch.Design.Server
 			if (size.EndsWith("pt"))
 				size = size.Substring(0, size.Length - "pt".Length);
 			
-			var isize = size.ToDesignerFloat();
+			var pointSize = size.ToDesignerFloat();
 			// A size of zero falls back to the system size.
-			if (isize == 0)
-				isize = UIFont.SystemFontSize;
+			if (pointSize == 0)
+				pointSize = UIFont.SystemFontSize;
 			
-			return UIFont.FromName(font, isize);
+			return UIFont.FromName(font, pointSize);
 		}
 
 		string FormatFontName(string name)

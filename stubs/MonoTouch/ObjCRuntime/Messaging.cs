@@ -11,11 +11,6 @@ namespace MonoTouch.ObjCRuntime
 			return Runtime.ToHandle (Runtime.Send (receiver, selector));
 		}
 
-		public static IntPtr intptr_objc_msgSend (IntPtr receiver, IntPtr selector)
-		{
-			return IntPtr_objc_msgSend (receiver, selector);
-		}
-
 		public static IntPtr IntPtr_objc_msgSend_int (IntPtr receiver, IntPtr selector, int arg1)
 		{
 			return Runtime.ToHandle (Runtime.Send (receiver, selector, arg1));
