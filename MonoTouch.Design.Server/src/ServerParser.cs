@@ -156,14 +156,14 @@ namespace MonoTouch.Design
 			return ret;
 		}
 
-		protected override PropertyInfo XmlPropertyToClrProperty (object value, string localName)
+		protected override PropertyInfo XmlPropertyToClrProperty (object target, string xmlProperty)
 		{
-			return ServerTypeSystem.XmlPropertyToClrProperty (value.GetType (), localName);
+			return ServerTypeSystem.XmlPropertyToClrProperty (target.GetType (), xmlProperty);
 		}
 
-		protected override object XmlToEnum (Type enumType, string localName)
+		protected override object XmlToEnum (Type enumType, string value)
 		{
-			return ServerTypeSystem.XmlToEnum (enumType, localName);
+			return ServerTypeSystem.XmlToEnum (enumType, value);
 		}
 		
 		protected override bool ParseFromXml (ParseContext context, out object result)

@@ -180,14 +180,14 @@ namespace MonoTouch.Design
 			return new SerializableDictionary<string> ();
 		}
 
-		protected virtual PropertyInfo XmlPropertyToClrProperty (object value, string localName)
+		protected virtual PropertyInfo XmlPropertyToClrProperty (object target, string xmlProperty)
 		{
-			return value.GetType ().GetProperties ().FirstOrDefault (p => p.Name.Equals (localName, StringComparison.OrdinalIgnoreCase));
+			return target.GetType ().GetProperties ().FirstOrDefault (p => p.Name.Equals (xmlProperty, StringComparison.OrdinalIgnoreCase));
 		}
 
-		protected virtual object XmlToEnum (Type enumType, string localName)
+		protected virtual object XmlToEnum (Type enumType, string value)
 		{
-			return Enum.Parse (enumType, localName, true);
+			return Enum.Parse (enumType, value, true);
 		}
 
 		/// <summary>

@@ -107,7 +107,7 @@ namespace MonoTouch.Design
 		{
 			// The layout gets a new id before the base pass so that copies do not share the layout
 			// id.
-			var collectionLayout = this.Element.Elements().FirstOrDefault(e => e.AttributeOrDefault("key", null) == "collectionViewLayout");
+			var collectionLayout = this.Element.Elements().FirstOrDefault(e => e.AttributeOrDefault("key", null) == CollectionLayout);
 			if (collectionLayout != null)
 				SetNewId(collectionLayout.AttributeOrCreate("id", ""), idMap);
 			base.ResetIds (idMap);

@@ -13,8 +13,7 @@ namespace MonoTouch.Design
 		{
 			get
 			{
-				var promptAttribute = Element.AttributeOrDefault("prompt", null);
-				return !String.IsNullOrEmpty(promptAttribute);
+				return !String.IsNullOrEmpty(Element.AttributeOrDefault("prompt", null));
 			}
 		}
 		
@@ -36,7 +35,7 @@ namespace MonoTouch.Design
 			{
 				bool hasPrompt = HasPrompt;
 				bool hasScopeBar = HasScopeBar;
-				if (hasPrompt && hasScopeBar != false)
+				if (hasPrompt && hasScopeBar)
 					return "SearchBarWithPromptAndScopeBar";
 				else if (hasPrompt)
 					return "SearchBarWithPrompt";

@@ -59,7 +59,7 @@ namespace MonoTouch.Design
 		{
 			// Any other child, in either mode, falls through to the header/footer branch below.
 			if (DataMode == PrototypesMode && child is ProxiedTableViewCell) {
-				base.AddChildCore ((ProxiedTableViewCell)child, index);
+				base.AddChildCore (child, index);
 			} else if (DataMode == StaticMode && (child is ProxiedTableViewSection || child is ProxiedTableViewCell)) {
 				if (child is ProxiedTableViewSection) {
 					base.AddChildCore (child, index);

@@ -37,13 +37,13 @@ namespace MonoTouch.Design
 		{
 			get
 			{
-				var scontainer = new SimulatedMetricsContainer ();
-				scontainer.BottomBar = SimulatedBottomBarMetrics;
-				scontainer.Destination = SimulatedDestinationMetrics;
-				scontainer.Orientation = SimulatedOrientationMetrics;
-				scontainer.StatusBar = SimulatedStatusBarMetrics;
-				scontainer.TopBar = SimulatedTopBarMetrics;
-				return scontainer;
+				var container = new SimulatedMetricsContainer ();
+				container.BottomBar = SimulatedBottomBarMetrics;
+				container.Destination = SimulatedDestinationMetrics;
+				container.Orientation = SimulatedOrientationMetrics;
+				container.StatusBar = SimulatedStatusBarMetrics;
+				container.TopBar = SimulatedTopBarMetrics;
+				return container;
 			}
 			set
 			{

@@ -72,8 +72,7 @@ namespace MonoTouch.Design
 		public static string GetId(this XElement elem)
 		{
 			// ib3 has an id property
-			string id = elem.AttributeOrDefault("id") ?? elem.AttributeOrDefault("sceneID");
-			return id;
+			return elem.AttributeOrDefault("id") ?? elem.AttributeOrDefault("sceneID");
 		}
 
 		public static SizeF? GetSize(this XElement parent, string key)
@@ -90,17 +89,17 @@ namespace MonoTouch.Design
 		{
 			// Only size elements are searched, so a child of another tag with this key is left
 			// alone and a new size element is added beside it.
-			XElement styleElem = parent.Elements("size").FirstWithAttributeValue("key", key);
-			if (styleElem == null)
+			XElement sizeElem = parent.Elements("size").FirstWithAttributeValue("key", key);
+			if (sizeElem == null)
 			{
 				if (!createIfAbsent)
 					return;
-				styleElem = new XElement("size", new XAttribute("key", key));
-				parent.Add(styleElem);
+				sizeElem = new XElement("size", new XAttribute("key", key));
+				parent.Add(sizeElem);
 			}
 
-			styleElem.SetAttributeValue("width", size.Width.ToDesignerString());
-			styleElem.SetAttributeValue("height", size.Height.ToDesignerString());
+			sizeElem.SetAttributeValue("width", size.Width.ToDesignerString());
+			sizeElem.SetAttributeValue("height", size.Height.ToDesignerString());
 		}
 
 		public static RectangleF? GetInset(this XElement parent, string key)
@@ -402,8 +401,7 @@ namespace MonoTouch.Design
 			// Descendants of a document includes the root element. A null id matches the first
 			// element without an id attribute.
 			return document.Descendants().FirstOrDefault(delegate(XElement e) {
-				string elementId = e.AttributeOrDefault("id");
-				return elementId == id;
+				return e.AttributeOrDefault("id") == id;
 			});
 		}
 
@@ -419,13 +417,12 @@ namespace MonoTouch.Design
 				root = root.Parent;
 
 			return root.Descendants().FirstOrDefault(delegate(XElement e) {
-				string elementId = e.AttributeOrDefault("id");
-				return elementId == id;
+				return e.AttributeOrDefault("id") == id;
 			});
 		}
 
 		/// <summary>
-		/// Obtains or creates a new attribue if the attribute is not present.
+		/// Obtains or creates a new attribute if the attribute is not present.
 		/// </summary>
 		public static XAttribute GetOrCreateAttribute(this XElement parent, XName name, Func<XAttribute> factory = null)
 		{
