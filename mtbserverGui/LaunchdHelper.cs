@@ -15,7 +15,7 @@ namespace mtbserverGui
 		/// server right after the kill. Any failure from either step is swallowed, so callers get
 		/// no signal.
 		/// </summary>
-		public static void KillAndDeactiveMtbServer()
+		public static void KillAndDeactivateMtbServer()
 		{
 			try {
 				int exitCode;
@@ -74,16 +74,16 @@ namespace mtbserverGui
 
 		/// <summary>
 		/// Runs the process to completion and returns stdout and stderr interleaved in arrival
-		/// order, or null when logOutput is false. Mono-specific variables are stripped by default
+		/// order, or null when captureOutput is false. Mono-specific variables are stripped by default
 		/// so a child tool does not inherit this app's runtime paths.
 		/// </summary>
-		private static string RunCommand (ProcessStartInfo psi, out int exitCode, bool cleanEnvironmentFirst = true, bool logOutput = true)
+		private static string RunCommand (ProcessStartInfo psi, out int exitCode, bool cleanEnvironmentFirst = true, bool captureOutput = true)
 		{
 			StringBuilder output = null;
 			ManualResetEvent stdout_completed = null;
 			ManualResetEvent stderr_completed = null;
 
-			if (logOutput) {
+			if (captureOutput) {
 				psi.RedirectStandardOutput = true;
 				psi.RedirectStandardError = true;
 				// Only fill in an encoding the caller left unset, so an explicit choice is kept.
@@ -106,7 +106,7 @@ namespace mtbserverGui
 			process.Start ();
 
 			try {
-				if (logOutput) {
+				if (captureOutput) {
 					// Handlers run on thread-pool threads for both streams, hence the shared lock
 					// on the builder. A null Data marks end of stream.
 					process.OutputDataReceived += (sender, e) => {
@@ -136,7 +136,7 @@ namespace mtbserverGui
 
 				process.WaitForExit ();
 
-				if (logOutput) {
+				if (captureOutput) {
 					// Wait for the output events to finish their work before returning to the caller,
 					// so that they don't race with the caller once the process has exited.
 					// Only appending to the stringbuilder is serialized, not all invocations of this method.
@@ -172,9 +172,9 @@ namespace mtbserverGui
 		/// </summary>
 		static bool KillProcessByName(string processName)
 		{
-			var processs = Process.GetProcessesByName(processName);
+			var processes = Process.GetProcessesByName(processName);
 
-			foreach (var process in processs)
+			foreach (var process in processes)
 			{
 				try {
 					process.Kill ();

@@ -108,7 +108,7 @@ namespace Tools.Tests
 				Assert.True (LaunchdHelper.EnableDisableBuildServer (true, out exitCode));
 				Assert.Contains (Plist, LoadedJobs ());
 
-				LaunchdHelper.KillAndDeactiveMtbServer ();
+				LaunchdHelper.KillAndDeactivateMtbServer ();
 				Assert.DoesNotContain (Plist, LoadedJobs ());
 				Assert.True (server.WaitForExit (5000));
 

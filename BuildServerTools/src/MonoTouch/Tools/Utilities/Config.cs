@@ -110,14 +110,12 @@ namespace MonoTouch.Tools.Utilities
 
 		public static bool GetBool (string name, bool defaultValue)
 		{
-			var value = RetrieveSetting (name);
-			return ParseBool (value, defaultValue);
+			return ParseBool (RetrieveSetting (name), defaultValue);
 		}
 
 		public static int GetInt (string name, int defaultValue)
 		{
-			var value = RetrieveSetting (name);
-			return ParseInt (value, defaultValue);
+			return ParseInt (RetrieveSetting (name), defaultValue);
 		}
 
 		public static void StoreSetting (string name, string value, Guid projectGuid)
@@ -138,7 +136,7 @@ namespace MonoTouch.Tools.Utilities
 
 		static RegistryKey Windows_OpenSettingsKey (Guid projectGuid, bool writable, bool createIfMissing, bool throwIfMissing)
 		{
-			var hklm = Registry.CurrentUser;
+			var currentUser = Registry.CurrentUser;
 			RegistryKey key = null;
 			string keyName;
 
@@ -147,10 +145,10 @@ namespace MonoTouch.Tools.Utilities
 			else
 				keyName = MTVS_BASE_REGISTRY_KEY;
 
-			key = hklm.OpenSubKey (keyName, true);
+			key = currentUser.OpenSubKey (keyName, true);
 			if (key == null) {
 				if (createIfMissing)
-					key = hklm.CreateSubKey (keyName);
+					key = currentUser.CreateSubKey (keyName);
 			}
 
 			if (key == null) {

@@ -11,7 +11,7 @@ namespace MonoTouch.Tools.Utilities
 	public class Utils
 	{
 		static readonly object pairFileLock = new object ();
-		const int macMacSharedSecretLength = 4096;
+		const int maxMacSharedSecretLength = 4096;
 		static readonly string defaultMacSharedSecretFile = Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.Personal), "Library", "Xamarin", "mtbserver-gui.dat");
 		static string macSharedSecretFile = defaultMacSharedSecretFile;
 		static string macClientSpecificSharedSecretFile;
@@ -97,9 +97,9 @@ namespace MonoTouch.Tools.Utilities
 
 		/// <summary>
 		/// Returns encrypted form of the given text.
-		/// Pass result of this method to MonoTouch.Tools.DecryptString method to decrypt it again.
+		/// Pass result of this method to Utils.DecryptString method to decrypt it again.
 		/// </summary>
-		/// <param name="algo">AES instance initialized with id/pw using MonoTouch.Tools.GetLoginCryptoAlgorithm ().</param>
+		/// <param name="algo">AES instance initialized with id/pw using Utils.GetLoginCryptoAlgorithm ().</param>
 		/// <param name="text">Input text.</param>
 		public static byte[] EncryptString (SymmetricAlgorithm algo, string text)
 		{
@@ -122,10 +122,10 @@ namespace MonoTouch.Tools.Utilities
 		
 		/// <summary>
 		/// Returns original form of encrypted data.
-		/// See MonoTouch.Tools.EncryptString on how to encrypt data used by this method.
+		/// See Utils.EncryptString on how to encrypt data used by this method.
 		/// </summary>
 		/// <returns>The original unencrypted data.</returns>
-		/// <param name="algo">AES instance initialized with id/pw using MonoTouch.Tools.GetLoginCryptoAlgorithm ().</param>
+		/// <param name="algo">AES instance initialized with id/pw using Utils.GetLoginCryptoAlgorithm ().</param>
 		/// <param name="data">Encrypted data to decrypt.</param>
 		public static string DecryptString (SymmetricAlgorithm algo, byte [] data)
 		{
@@ -136,10 +136,10 @@ namespace MonoTouch.Tools.Utilities
 			if (data.Length == 0)
 				throw new ArgumentException ("Must not be empty", nameof (data));
 
-			var decrypt = algo.CreateDecryptor (algo.Key, algo.IV);
+			var decryptor = algo.CreateDecryptor (algo.Key, algo.IV);
 			
 			using (var ms = new MemoryStream (data)) {
-				using (var cs = new CryptoStream (ms, decrypt, CryptoStreamMode.Read)) {
+				using (var cs = new CryptoStream (ms, decryptor, CryptoStreamMode.Read)) {
 					using (var sr = new StreamReader (cs, Encoding.UTF8)) {
 						return sr.ReadToEnd ();
 					}
@@ -149,9 +149,9 @@ namespace MonoTouch.Tools.Utilities
 
 		/// <summary>
 		/// Returns encrypted form of the given data.
-		/// Pass result of this method to MonoTouch.Tools.DecryptData method to decrypt it again.
+		/// Pass result of this method to Utils.DecryptData method to decrypt it again.
 		/// </summary>
-		/// <param name="algo">AES instance initialized with id/pw using MonoTouch.Tools.GetLoginCryptoAlgorithm ().</param>
+		/// <param name="algo">AES instance initialized with id/pw using Utils.GetLoginCryptoAlgorithm ().</param>
 		/// <param name="data">Input data.</param>
 		public static byte [] EncryptData (SymmetricAlgorithm algo, byte [] data)
 		{
@@ -175,10 +175,10 @@ namespace MonoTouch.Tools.Utilities
 		
 		/// <summary>
 		/// Returns original form of encrypted data.
-		/// See MonoTouch.Tools.EncryptData on how to encrypt data used by this method.
+		/// See Utils.EncryptData on how to encrypt data used by this method.
 		/// </summary>
 		/// <returns>The original unencrypted data.</returns>
-		/// <param name="algo">AES instance initialized with id/pw using MonoTouch.Tools.GetLoginCryptoAlgorithm ().</param>
+		/// <param name="algo">AES instance initialized with id/pw using Utils.GetLoginCryptoAlgorithm ().</param>
 		/// <param name="data">Encrypted data to decrypt.</param>
 		public static byte [] DecryptData (SymmetricAlgorithm algo, byte [] data)
 		{
@@ -189,10 +189,10 @@ namespace MonoTouch.Tools.Utilities
 			if (data.Length == 0)
 				throw new ArgumentException ("Must not be empty", nameof (data));
 
-			var decrypt = algo.CreateDecryptor (algo.Key, algo.IV);
+			var decryptor = algo.CreateDecryptor (algo.Key, algo.IV);
 			
 			using (var ms = new MemoryStream (data)) {
-				using (var cs = new CryptoStream (ms, decrypt, CryptoStreamMode.Read)) {
+				using (var cs = new CryptoStream (ms, decryptor, CryptoStreamMode.Read)) {
 					using (var mem = new MemoryStream ()) {
 						byte [] buffer = new byte [256];
 						int read = 0;
@@ -226,8 +226,7 @@ namespace MonoTouch.Tools.Utilities
 			} else {
 				// Create a shared-secret
 				try {
-					var shaSalt = new SHA256Managed ();
-					return shaSalt.ComputeHash (Encoding.ASCII.GetBytes (userInput));
+					return new SHA256Managed ().ComputeHash (Encoding.ASCII.GetBytes (userInput));
 				} catch {
 					errorCode = 3;
 					return null;
@@ -254,9 +253,7 @@ namespace MonoTouch.Tools.Utilities
 
 			try
 			{
-				var fi = new FileInfo (macSharedSecretFile);
-
-				return fi.Length > 0;
+				return new FileInfo (macSharedSecretFile).Length > 0;
 			} catch {
 				return false;
 			}
@@ -328,7 +325,7 @@ namespace MonoTouch.Tools.Utilities
 				return null;
 
 			var fi = new FileInfo (sharedSecretFile);
-			if (fi.Length > macMacSharedSecretLength)
+			if (fi.Length > maxMacSharedSecretLength)
 				return null;
 
 			try {
