@@ -12,7 +12,7 @@ namespace MonoTouch.Design {
 		// One entry per section, containing the list of cells
 		public List<List<UITableViewCell>> Sections { get; set; }
 		
-		// One entry per section, specifing the (Title, Footer) for each section
+		// One entry per section, specifying the (Title, Footer) for each section
 		public List<Tuple<string, string>> SectionNames { get; private set; }
 		
 		// Custom row heights, or default zero, for each cell

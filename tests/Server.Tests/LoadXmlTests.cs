@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Server.Tests
 {
-	// Test data for job 4 of the xml loads: custom views that travel to the server in this assembly.
+	// Test data for the xml loads: custom views that travel to the server in this assembly.
 	[Register ("PaintView")]
 	public class PaintView : UIView
 	{

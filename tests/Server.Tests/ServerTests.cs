@@ -20,7 +20,7 @@ using Xunit;
 
 namespace Server.Tests
 {
-	// Test data for job 4: this assembly is posted to the server as a custom control assembly.
+	// Test data: this assembly is posted to the server as a custom control assembly.
 	[Register ("StarView"), DisplayName ("Star")]
 	public class StarView : UIView
 	{

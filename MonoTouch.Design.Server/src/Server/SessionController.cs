@@ -192,8 +192,8 @@ namespace MonoTouch.Design.Server {
 					IsRoot = true
 				};
                     
-                    // Only window is assigned by the cast; the window stored earlier in the root
-                    // context is not used here.
+                    // The window comes from the root context, so every load renders into the window
+                    // made on the first.
                     window = (UIWindow)context.Window;
 				
                     // Entries cached by an earlier parse are cleared so they do not leak into this
